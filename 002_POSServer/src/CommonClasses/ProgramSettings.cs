@@ -74,6 +74,7 @@ namespace CommonClasses
             Consts[TypeConst.appVersion] = version;
             Consts[TypeConst.appBuild] = buildDateTime;
             Consts[TypeConst.pathApp] = Path.GetDirectoryName(assembly.Location);
+            Consts[TypeConst.strStart] = Environment.ProcessPath;
             Consts[TypeConst.typeOS] = Environment.OSVersion.GetTypeOS();
             Consts[TypeConst.architecture] = RuntimeInformation.OSArchitecture;
             // Each option takes the next argument as its value and skips it; an option as the last

@@ -33,7 +33,7 @@ namespace POSServer.Controllers
         /// <param name="res"></param>
         /// <param name="controller"></param>
         /// <returns></returns>
-        bool SetResponse(Result res, ControllerContext controller)
+        internal static bool SetResponse(Result res, ControllerContext controller)
         {
             var success = true;
             var httpContext = controller.HttpContext;
@@ -54,6 +54,10 @@ namespace POSServer.Controllers
                             strContent = JsonConvert.SerializeObject(r._data);
                             break;
                         case Result<Merchants> r:
+                            httpContext.Response.StatusCode = 200;
+                            strContent = JsonConvert.SerializeObject(r._data);
+                            break;
+                        case Result<DeviceDTO[]> r:
                             httpContext.Response.StatusCode = 200;
                             strContent = JsonConvert.SerializeObject(r._data);
                             break;
@@ -149,7 +153,7 @@ namespace POSServer.Controllers
         /// Protocol Test
         /// GET api/test
         /// </summary>
-        [HttpGet("/api/test")]
+        [NonAction]
         [ApiExplorerSettings(IgnoreApi = true)]
         public async Task TestWebSocket()
         {

@@ -1,4 +1,3 @@
-using POSServer.Exception;
 using POSServer.Interface;
 using Serilog;
 using System;
@@ -50,7 +49,7 @@ namespace POSServer.POSTerminals
                 default:
                     // Any other property type is rejected with ArgumentError, carrying the whole
                     // device description as JSON for the log.
-                    throw POSServer.Exception.ExceptionExtension.GetServiceCommandException(TerminalStatuses.ArgumentError, Newtonsoft.Json.JsonConvert.SerializeObject(deviceDTO));
+                    throw ExceptionExtension.GetServiceCommandException(TerminalStatuses.ArgumentError, Newtonsoft.Json.JsonConvert.SerializeObject(deviceDTO));
             }
 
             try

@@ -1,5 +1,4 @@
 using Serilog;
-using POSServer.Exception;
 using POSServer.Interface;
 using System;
 using System.Net.Sockets;
@@ -26,7 +25,7 @@ namespace POSServer.POSTerminals
             }
             else
             {
-                throw POSServer.Exception.ExceptionExtension.GetServiceCommandException(TerminalStatuses.ArgumentError, Newtonsoft.Json.JsonConvert.SerializeObject(deviceDTO));
+                throw ExceptionExtension.GetServiceCommandException(TerminalStatuses.ArgumentError, Newtonsoft.Json.JsonConvert.SerializeObject(deviceDTO));
             }
             try
             {

@@ -1,5 +1,4 @@
 using CommonClasses;
-using POSServer.Exception;
 using POSServer.Interface;
 using Serilog;
 using System;
@@ -42,7 +41,7 @@ namespace POSServer.POSTerminals
                     client = new ClientRS232(deviceDTO);
                     break;
                 default:
-                    throw POSServer.Exception.ExceptionExtension.GetServiceCommandException(TerminalStatuses.ArgumentError, Newtonsoft.Json.JsonConvert.SerializeObject(deviceDTO));
+                    throw ExceptionExtension.GetServiceCommandException(TerminalStatuses.ArgumentError, Newtonsoft.Json.JsonConvert.SerializeObject(deviceDTO));
             }
 
             Log.Information("Manager is created");
@@ -76,7 +75,7 @@ namespace POSServer.POSTerminals
                 {
                     // Malformed JSON is reported as JsonFormatError with the raw text; other
                     // failures are wrapped as service errors.
-                    throw POSServer.Exception.ExceptionExtension.GetServiceCommandException(TerminalStatuses.JsonFormatError, jsonString);
+                    throw ExceptionExtension.GetServiceCommandException(TerminalStatuses.JsonFormatError, jsonString);
                 }
                 catch (System.Exception ex)
                 {
@@ -174,13 +173,13 @@ namespace POSServer.POSTerminals
         {
             if (client == null)
             {
-                throw POSServer.Exception.ExceptionExtension.GetServiceCommandException(TerminalStatuses.DeviceManagerIsNotInitialized);
+                throw ExceptionExtension.GetServiceCommandException(TerminalStatuses.DeviceManagerIsNotInitialized);
             }
             // With ping enabled, each command costs an extra round trip and delay, and a silent
             // terminal gives DeviceNotFound.
             if (pingBeforeCommand && !ServicePing())
             {
-                throw POSServer.Exception.ExceptionExtension.GetServiceCommandException(TerminalStatuses.DeviceNotFound);
+                throw ExceptionExtension.GetServiceCommandException(TerminalStatuses.DeviceNotFound);
             }
             return ExecuteCommandOnTerminal(cmd);
         }

@@ -14,7 +14,7 @@ using CommonClasses;
 
 namespace POSServer.POSTerminals
 {
-    internal class IngenicoBPOS : POSInterfaceBase
+    internal partial class IngenicoBPOS : POSInterfaceBase
     {
         private CommonClasses.OSFamily OS;
         public bool connected { get; set; }

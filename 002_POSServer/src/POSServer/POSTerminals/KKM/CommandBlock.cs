@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
 using POSServer.Interface;
+using POSServer.POSTerminals.KKM.Classes;
 using Serilog;
 using System;
 using System.Collections.Generic;

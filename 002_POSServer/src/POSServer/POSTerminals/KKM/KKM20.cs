@@ -27,7 +27,7 @@ namespace POSServer.POSTerminals.KKM
         public KKM20(string pathToLogs = null)
         {
             PathToLogs = pathToLogs;
-            logger = CommonClasses.Logs.loggerConfiguration(System.IO.Path.Combine(PathToLogs, "KKM20_.log"), SentryPointLog: SentryPointLog).CreateLogger();
+            logger = CommonClasses.Logs.loggerConfiguration(System.IO.Path.Combine(PathToLogs, "KKM20_.log"), 31, SentryPointLog: SentryPointLog).CreateLogger();
         }
 
         /// <summary>

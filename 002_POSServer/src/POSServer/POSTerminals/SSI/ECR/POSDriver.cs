@@ -44,7 +44,7 @@ namespace POSServer.POSTerminals.SSI.ECR
             catch (Exception ex)
             {
                 Log.Error(ex.Message);
-                throw ExceptionExtension.GetServiceCommandException(TerminalStatuses.DriverNotRegistered, @"Виконайте реєстрацію бібліотеки AxECR98.dll в системі." + Environment.NewLine + @"Запустіть консоль з правами адміністратора та перейдіть в теку " + Program.settings.Consts[Consts.TypeConst.pathApp].ToString() + @" та виконайте команду" + Environment.NewLine + @"regsvr32 AxECR98.dll");
+                throw ExceptionExtension.GetServiceCommandException(TerminalStatuses.DriverNotRegistered, @"Виконайте реєстрацію бібліотеки AxECR98.dll в системі." + Environment.NewLine + @"Запустіть консоль з правами адміністратора та перейдіть в теку " + Program.settings.Consts[CommonClasses.Consts.TypeConst.pathApp].ToString() + @" та виконайте команду" + Environment.NewLine + @"regsvr32 AxECR98.dll");
             }
             return true;
         }
