@@ -63,7 +63,7 @@ namespace POSServer
             var host = POSConfig.server.Contains("localhost") ? "127.0.0.1" : POSConfig.server;
             builder.WebHost.UseUrls($"http://{host}:{POSConfig.port}");
 
-            builder.Services.AddControllers().AddNewtonsoftJson();
+            builder.Services.AddControllers().AddApplicationPart(typeof(Program).Assembly).AddNewtonsoftJson();
             builder.Services.AddSwaggerGen(options =>
             {
                 options.EnableAnnotations();
