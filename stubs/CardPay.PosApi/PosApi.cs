@@ -5,7 +5,8 @@
 // batch, which the report (X) totals and the batch close (Z) totals and empties.
 // Reachable failures, chosen by the amount's minor units: ...51 is declined (OP_DECLINE) and ...28
 // finds the terminal busy (OP_KEEPALIVE); a refund of an RRN the batch does not hold is declined,
-// and a command sent while another is still answering gets OP_KEEPALIVE.
+// and a command sent while another is still answering gets OP_KEEPALIVE. A payment first answers
+// "Insert card" (OP_MESSAGE) and takes 300 ms, as the cardholder would.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -164,6 +165,9 @@ namespace CardPay
                 return Response.OP_TIMEOUT;
             }
             var reply = _replies.Dequeue();
+            // A message such as "Insert card" stands for the time the cardholder takes.
+            if (reply.Key == Response.OP_MESSAGE)
+                System.Threading.Thread.Sleep(Math.Min(timeoutMs, 300));
             _current = reply.Value;
             if (_replies.Count == 0 && _terminal != null)
                 _terminal.Busy = false;

@@ -64,13 +64,21 @@ namespace POSServer.Tests
             {
                 try
                 {
-                    await http.GetAsync("/api/exit");
+                    await http.GetAsync("/api/test");
                     break;
                 }
                 catch (HttpRequestException)
                 {
                     await Task.Delay(200);
                 }
+            }
+            try
+            {
+                await http.GetAsync("/api/exit");
+            }
+            catch (HttpRequestException)
+            {
+                // The process may end before its answer is sent.
             }
             Assert.True(process.WaitForExit(15000));
             Assert.Equal(0, process.ExitCode);
