@@ -194,13 +194,14 @@ namespace CommonClasses
         /// <summary>
         /// Copies the application folder (without PathBackup and PathUpdate) to
         /// PathBackup/CurrentVersion, unpacks the package of LastLoadedVersion over the application
-        /// folder and, when asked, starts PathApplication again. A failure is logged.
+        /// folder and, when asked, starts PathApplication again. A failure is logged; a missing
+        /// package stops it before anything is copied.
         /// </summary>
         public void RunUpdate(bool restart)
         {
             try
             {
-                string package = PackagePath(LastLoadedVersion);
+                using var package = ZipFile.OpenRead(PackagePath(LastLoadedVersion));
                 string appDir = Path.GetFullPath(Path.GetDirectoryName(PathApplication));
                 string backupDir = Path.Combine(PathBackup, CurrentVersion ?? "current");
                 string[] skip = { Path.GetFullPath(PathBackup).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar,
@@ -216,7 +217,7 @@ namespace CommonClasses
                 }
                 Log.Information($"Update > {appDir} backed up to {backupDir}");
 
-                ZipFile.ExtractToDirectory(package, appDir, true);
+                package.ExtractToDirectory(appDir, true);
                 Log.Information($"Update > {Component} {LastLoadedVersion} applied to {appDir}");
 
                 if (restart)
