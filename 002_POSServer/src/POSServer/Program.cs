@@ -68,6 +68,7 @@ namespace POSServer
             {
                 options.EnableAnnotations();
                 options.ExampleFilters();
+                options.RequestBodyFilter<SwaggerRequestBodyWithModelFilter>();
             });
             builder.Services.AddSwaggerExamplesFromAssemblyOf<ExampleDeviceDTO>();
 

@@ -1,6 +1,9 @@
 using System;
+using System.Reflection;
 using CommonClasses;
+using Microsoft.OpenApi;
 using Swashbuckle.AspNetCore.Filters;
+using Swashbuckle.AspNetCore.SwaggerGen;
 
 namespace POSServer.Swagger
 {
@@ -47,6 +50,22 @@ namespace POSServer.Swagger
         public SwaggerRequestBodyWithModelAttribute(Type modelType)
         {
             ModelType = modelType;
+        }
+    }
+
+    /// <summary>
+    /// Documents a body marked with SwaggerRequestBodyWithModel as its model.
+    /// </summary>
+    public class SwaggerRequestBodyWithModelFilter : IRequestBodyFilter
+    {
+        public void Apply(IOpenApiRequestBody requestBody, RequestBodyFilterContext context)
+        {
+            var attribute = context.BodyParameterDescription?.ParameterInfo()?.GetCustomAttribute<SwaggerRequestBodyWithModelAttribute>();
+            if (attribute == null || requestBody.Content == null)
+                return;
+            var schema = context.SchemaGenerator.GenerateSchema(attribute.ModelType, context.SchemaRepository);
+            foreach (var mediaType in requestBody.Content.Values)
+                mediaType.Schema = schema;
         }
     }
 }
