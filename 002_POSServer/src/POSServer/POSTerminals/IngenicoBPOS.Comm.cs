@@ -42,23 +42,21 @@ namespace POSServer.POSTerminals
         }
 
         /// <summary>
-        /// The status of the last command. A host refusal (LastErrorCode 4) and codes the driver
-        /// does not know are ResultCodeIsUnknown: their text is built from the terminal's values.
+        /// The status of the last command by the driver's error code: 1 the serial port cannot be
+        /// opened, 2 no connection with the terminal. A host refusal (4, the host's ResponseCode
+        /// tells why) and codes the driver does not know are ResultCodeIsUnknown: their text is
+        /// built from the terminal's values.
         /// </summary>
         private TerminalStatuses getStatusCode()
         {
             if (POSTerminal.LastResult == 0)
                 return TerminalStatuses.Success;
-            if (POSTerminal.LastResult == 2)
-                return TerminalStatuses.DeviceBusy;
             switch ((int)POSTerminal.LastErrorCode)
             {
                 case 1:
                     return TerminalStatuses.ErrorOpenComPort;
                 case 2:
                     return TerminalStatuses.NoConnectionWithHost;
-                case 3:
-                    return TerminalStatuses.TimedOut;
                 default:
                     return TerminalStatuses.ResultCodeIsUnknown;
             }

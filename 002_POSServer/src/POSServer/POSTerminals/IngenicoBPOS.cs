@@ -45,7 +45,7 @@ namespace POSServer.POSTerminals
 
         public IngenicoBPOS(CommonClasses.DeviceDTO deviceConfig, string pathToLogs = null)
         {
-            PathToLogs = pathToLogs;
+            PathToLogs = pathToLogs ?? (string)Program.settings.Consts[CommonClasses.Consts.TypeConst.pathLogs];
             id = deviceConfig.id;
             isConfirmEnabled = deviceConfig.protocol == CommonClasses.ProtocolType.BPOS1_NO_CONFIRM;
             isPrivatBank = deviceConfig.type == CommonClasses.DeviceType.privatbank;

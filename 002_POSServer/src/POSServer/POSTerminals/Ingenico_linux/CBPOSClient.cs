@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Text;
 using POSServer.Interface;
 
@@ -10,16 +11,29 @@ namespace POSServer.POSTerminals.Ingenico_linux
     /// </summary>
     class CBPOSClient
     {
+        /// <summary>
+        /// One binding per library, made and initialized once for the process: the library's state
+        /// is the process's anyway, and a dropped binding would uninitialize it for every client.
+        /// </summary>
+        private static readonly Dictionary<string, CBPOSLib_Delegate> libraries = new Dictionary<string, CBPOSLib_Delegate>();
+
         private readonly CBPOSLib_Delegate lib;
 
         /// <summary>
-        /// Throws when the library cannot be loaded.
+        /// Throws DriverNotInstalled when the library cannot be loaded.
         /// </summary>
         public CBPOSClient(string libraryName)
         {
-            lib = new CBPOSLib_Delegate(libraryName);
-            if (lib.InitializeBPOS == null)
-                throw ExceptionExtension.GetServiceCommandException(TerminalStatuses.DriverNotInstalled, libraryName);
+            lock (libraries)
+            {
+                if (!libraries.TryGetValue(libraryName, out lib))
+                {
+                    var loaded = new CBPOSLib_Delegate(libraryName);
+                    if (loaded.InitializeBPOS == null)
+                        throw ExceptionExtension.GetServiceCommandException(TerminalStatuses.DriverNotInstalled, libraryName);
+                    libraries[libraryName] = lib = loaded;
+                }
+            }
         }
 
         public int initializeStatus { get { return lib.initializeStatus; } }
@@ -42,6 +56,9 @@ namespace POSServer.POSTerminals.Ingenico_linux
         public int CommClose() => lib.CommClose();
         public int POSGetInfo() => lib.POSGetInfo();
 
+        /// <summary>
+        /// A text the library writes into a caller's buffer.
+        /// </summary>
         private static string Text(Func<StringBuilder, int> read)
         {
             var value = new StringBuilder(1024);
