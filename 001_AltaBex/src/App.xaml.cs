@@ -94,7 +94,7 @@ namespace AltaBex
 			var UrlLogSentry = "https://<sentry-key>@api.vendor.example/sentry/17";
 
 			// server.json is not loaded yet, so this first logger keeps 31 days of logs.
-			Log.Logger = CommonClasses.Logs.loggerConfiguration(Path.Combine((string)settings.Consts[TypeConst.pathLog], "poscnt_.log"), 31, UrlLogSentry).CreateLogger();
+			Log.Logger = CommonClasses.Logs.loggerConfiguration(Path.Combine((string)settings.Consts[TypeConst.pathLogs], "poscnt_.log"), 31, UrlLogSentry).CreateLogger();
 
 			Log.Information((string)settings.Consts[TypeConst.strStart]);
 
@@ -123,18 +123,18 @@ namespace AltaBex
 				Log.Fatal(fatal.Message);
 			}
 
-			_loc = new Localization.Localization((string)settings.Consts[TypeConst.resxFileLocaliz]);
+			_loc = new Localization.Localization(Path.Combine((string)settings.Consts[TypeConst.pathLangs], "uk-UA.resx"));
 
-			serverConfig = new ServerConfig(Path.Combine((string)settings.Consts[TypeConst.pathAll], "server.json"));
+			serverConfig = new ServerConfig(Path.Combine((string)settings.Consts[TypeConst.pathConfig], "server.json"));
 
 			// The first logger is flushed and closed before it is replaced, so its buffered events
 			// are written.
 			Log.CloseAndFlush();
 
 			// The logger is rebuilt with the day limit from server.json.
-			Log.Logger = CommonClasses.Logs.loggerConfiguration(Path.Combine((string)settings.Consts[TypeConst.pathLog], "poscnt_.log"), (int)serverConfig.limitDaysLogs, UrlLogSentry).CreateLogger();
+			Log.Logger = CommonClasses.Logs.loggerConfiguration(Path.Combine((string)settings.Consts[TypeConst.pathLogs], "poscnt_.log"), (int)serverConfig.limitDaysLogs, UrlLogSentry).CreateLogger();
 
-			CommonClasses.Logs.StartDeleteLogs((string)settings.Consts[TypeConst.pathLog], "poscnt_*_*", DateTime.Now.Date.AddDays((int)(uint.MaxValue * serverConfig.limitDaysLogs)));
+			CommonClasses.Logs.StartDeleteLogs((string)settings.Consts[TypeConst.pathLogs], "poscnt_*_*", DateTime.Now.Date.AddDays((int)(uint.MaxValue * serverConfig.limitDaysLogs)));
 		}
 
 		protected override void OnStartup(StartupEventArgs e)
@@ -159,7 +159,7 @@ namespace AltaBex
 				Component = "pos_srv"
 			};
 
-			UpdateApp.CurrentVersion = settings.Consts[TypeConst.version]?.ToString();
+			UpdateApp.CurrentVersion = settings.Consts[TypeConst.appVersion]?.ToString();
 
 			// A non-blank corporate channel takes precedence over the regular channel.
 			UpdateApp.Channel = string.IsNullOrWhiteSpace(AppCorporateUpdate) ? AppChannelUpdate : AppCorporateUpdate;
@@ -226,7 +226,7 @@ namespace AltaBex
 
 			try
 			{
-				Process.Start(urlWebPage);
+				Process.Start(new ProcessStartInfo(urlWebPage) { UseShellExecute = true });
 				Result = true;
 			}
 			catch (Exception ex)

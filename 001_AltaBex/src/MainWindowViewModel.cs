@@ -11,7 +11,6 @@ using System.Security.Cryptography;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Controls;
-using Hardcodet.Wpf.TaskbarNotification;
 using Newtonsoft.Json;
 using Serilog;
 using Serilog.Filters;
@@ -302,7 +301,7 @@ namespace AltaBex
 
 			// Writes the field directly, so no change notification is raised for CurrentVersion.
 			// The server address and port below are also set this way.
-			currentVersion = App.settings.Consts[TypeConst.Version]?.ToString();
+			currentVersion = App.settings.Consts[TypeConst.appVersion]?.ToString();
 			
 			// Any server value containing "localhost" is replaced by the IPv4 loopback address.
 			// Every other value is used unchanged.
@@ -629,7 +628,7 @@ namespace AltaBex
                 // Folder layout is <reports root>\<device id>\<yyyyMMdd>. With no terminal
                 // selected, the device segment is empty and the date folder is looked up directly
                 // under the root.
-                string reportPath = Path.Combine((string)App.settings.Consts[TypeConst.PoatPOSReports], device_id ?? "", SelectedDateReports.ToString("yyyyMMdd"));
+                string reportPath = Path.Combine((string)App.settings.Consts[TypeConst.pathReports], device_id ?? "", SelectedDateReports.ToString("yyyyMMdd"));
 
                 POSFileReports.Clear();
                 DirectoryInfo directoryInfo = new DirectoryInfo(reportPath);

@@ -94,8 +94,8 @@ namespace AltaBex.DeviceParams
 
         /// <summary>
         /// Pushes view-model changes into controls whose values are not fully carried by the
-        /// bindings, such as TCP_IP.Address, which has no binding, and the two baudrate combo boxes
-        /// that share one property.
+        /// bindings, such as TCP_IP.Address and the two baudrate combo boxes that share one
+        /// property.
         /// </summary>
         private void ViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {

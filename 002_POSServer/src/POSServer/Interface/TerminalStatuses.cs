@@ -373,6 +373,20 @@ namespace POSServer.Interface
         RequiresOutCardFromCardSlot = 9047,
 
         /// <summary>
+        /// Состояние ещё не определено.
+        /// </summary>
+        [Description("Unknown")]
+        [DescriptionAdditional(new string[] { "[ua]=Стан ще не визначено." })]
+        Unknown = 9048,
+
+        /// <summary>
+        /// Устройство найдено и готово к проверке связи.
+        /// </summary>
+        [Description("Device found")]
+        [DescriptionAdditional(new string[] { "[ua]=Пристрій знайдено. Перевірте зв'язок з ним." })]
+        ControlnDevice = 9049,
+
+        /// <summary>
         /// Транзакция была прервана пользователем.
         /// </summary>
         [Description("Transaction canceled by user")]
