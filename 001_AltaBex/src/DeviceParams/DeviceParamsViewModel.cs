@@ -99,9 +99,7 @@ namespace AltaBex.DeviceParams
         }
 
         /// <summary>
-        /// The bank's name the user types when the bank is Other. It is not sent: DeviceDTO has no
-        /// field for it, and its type takes only DeviceType names (the server answers 400 to any
-        /// other text).
+        /// The bank's name the user types when the bank is Other; saved as the device's bankName.
         /// </summary>
         private string _userBankName = string.Empty;
         public string UserBankName
@@ -408,6 +406,7 @@ namespace AltaBex.DeviceParams
                 ConfigName = deviceConfig.name ?? string.Empty;
                 CodeRegistation = deviceConfig.codeRegistation ?? string.Empty;
                 SelectedBank = ListBanks.FirstOrDefault(b => b.value == deviceConfig.type);
+                UserBankName = deviceConfig.bankName ?? string.Empty;
 
                 // A protocol the bank's models do not list gets a model of its own.
                 ItemData model = listModels.FirstOrDefault(m => ((ProtocolType[])m.value).Contains(deviceConfig.protocol));
@@ -808,6 +807,7 @@ namespace AltaBex.DeviceParams
                 id = string.IsNullOrWhiteSpace(deviceConfig.id) ? Guid.NewGuid().ToString() : deviceConfig.id,
                 name = ConfigName.Trim(),
                 type = SelectedBank.value,
+                bankName = SelectedBank.value == DeviceType.Other ? UserBankName?.Trim() : null,
                 protocol = (ProtocolType)SelectedProtocol.value,
                 codeRegistation = CodeRegistation?.Trim() ?? string.Empty,
                 properties = properties,

@@ -13,6 +13,10 @@ namespace CommonClasses
         public string id;
         public string name;
         public DeviceType type;
+        /// <summary>
+        /// The bank's name when type is Other.
+        /// </summary>
+        public string bankName;
         public ProtocolType protocol;
         public string codeRegistation;
         [JsonConverter(typeof(ConnectPropertiesConverter))]
