@@ -123,7 +123,7 @@ namespace POSServer.POSTerminals
             {
                 // Appends the zero terminator only when the command lacks one, so a command never
                 // ends in two.
-                byte[] data = Encoding.ASCII.GetBytes(cmd + (cmd.EndsWith("\0") ? "" : "\0"));
+                byte[] data = Encoding.ASCII.GetBytes(cmd + (cmd.EndsWith('\0') ? "" : "\0"));
                 Log.Information("Write data > \"" + Encoding.ASCII.GetString(data) + "\"");
                 try
                 {
