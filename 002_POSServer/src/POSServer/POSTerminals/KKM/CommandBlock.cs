@@ -176,20 +176,17 @@ namespace POSServer.POSTerminals.KKM
             List<string> parameterValues = new List<string>();
             foreach (var param in parameters)
             {
-                // Formatting a byte with {1} writes its decimal text "61", not the '=' character,
-                // so each pair reads as tag name, "61", value.
-                parameterValues.Add(string.Format("{0}{1}{2}", param.Key, (byte)0x3D, param.Value));
+                // Each pair reads as tag name, '=', value.
+                parameterValues.Add(string.Format("{0}{1}{2}", param.Key, (char)0x3D, param.Value));
             }
 
             logger?.Information(BitConverter.ToString(System.Text.Encoding.GetEncoding(1251).GetBytes(TAG.OPER.GetOperation("")))); 
             logger?.Information(BitConverter.ToString(System.Text.Encoding.GetEncoding(1251).GetBytes("="))); 
             logger?.Information(BitConverter.ToString(System.Text.Encoding.GetEncoding(1251).GetBytes(cmd.GetSymbol().ToString()))); 
             var operation = TAG.OPER.GetOperation("");
-            // Interpolating (byte)0x02 and (byte)0x3D likewise writes the decimal text "2" and
-            // "61", not control or '=' characters.
-            var strCommand = new StringBuilder($"{ (byte)0x02}{ operation}{ (byte)0x3D}{ cmd.GetSymbol()}")
-                .Append(TypeData.FS)
-                .Append(string.Join(TypeData.FS.ToString(), parameterValues))
+            var strCommand = new StringBuilder($"{ (char)0x02}{ operation}{ (char)0x3D}{ cmd.GetSymbol()}")
+                .Append((char)TypeData.FS)
+                .Append(string.Join(((char)TypeData.FS).ToString(), parameterValues))
                 .ToString();
 
             logger?.Information("Command > " + strCommand);
@@ -245,6 +242,7 @@ namespace POSServer.POSTerminals.KKM
                         // Reads the body plus one trailing byte; the extra byte is consistent with
                         // a one-byte check value such as the XOR computed by LRC.
                         buffer = _device.ReadData(bufferLength + 1);
+                        result = getResponse(Newtonsoft.Json.Linq.JObject.Parse(Encoding.UTF8.GetString(buffer, 0, bufferLength)));
 
                     }
                     else {
