@@ -153,11 +153,10 @@ namespace POSServer.Tests
         public async Task ASecondOperationOnABusyDeviceIsRefused()
         {
             var id = await Register();
-            var first = server.Send(HttpMethod.Post, $"/api/pos/{id}/purchase", "{\"amount\":4}");
-            await Task.Delay(100);
-            var second = await server.Json(HttpMethod.Post, $"/api/pos/{id}/purchase", "{\"amount\":4}", Unavailable);
-            Assert.Equal(TerminalStatuses.DeviceBusy.Code(), (int)second["code"]);
-            Assert.Equal(HttpStatusCode.OK, (await first).status);
+            var answers = await Task.WhenAll(Enumerable.Range(0, 3).Select(_ => server.Send(HttpMethod.Post, $"/api/pos/{id}/purchase", "{\"amount\":4}")));
+            Assert.Contains(answers, a => a.status == HttpStatusCode.OK);
+            var busy = answers.First(a => a.status == Unavailable);
+            Assert.Equal(TerminalStatuses.DeviceBusy.Code(), (int)JObject.Parse(busy.body)["code"]);
         }
 
         [Fact]

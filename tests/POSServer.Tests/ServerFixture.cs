@@ -27,6 +27,9 @@ namespace POSServer.Tests
 
         public ServerFixture()
         {
+            // Terminal operations block their thread for the whole exchange; concurrent requests
+            // in the tests must not wait for the thread pool to grow.
+            ThreadPool.SetMinThreads(32, 32);
             Directory.CreateDirectory(Path.Combine(Root, "config"));
             Start();
         }
