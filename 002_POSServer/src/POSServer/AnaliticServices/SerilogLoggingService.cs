@@ -14,15 +14,14 @@ using Serilog.Formatting.Json;
 namespace POSServer.AnaliticServices
 {
     /// <summary>
-    /// Adds a sink that posts log events, as JSON lines, to the logging service.
+    /// Adds a sink that posts log events, as JSON lines, to the logging service; an empty address
+    /// posts nothing.
     /// </summary>
     public static class SerilogLoggingService
     {
         public static LoggerConfiguration LoggingService(LoggerSinkConfiguration writeTo, string endpointUrl)
         {
-            if (string.IsNullOrWhiteSpace(endpointUrl))
-                return writeTo.Sink(new LoggingServiceSink(null), LogEventLevel.Fatal);
-            return writeTo.Sink(new LoggingServiceSink(endpointUrl), LogEventLevel.Information);
+            return writeTo.Sink(new LoggingServiceSink(string.IsNullOrWhiteSpace(endpointUrl) ? null : endpointUrl), LogEventLevel.Information);
         }
     }
 
