@@ -193,9 +193,13 @@ namespace CommonClasses
 
         /// <summary>
         /// Copies the application folder (without PathBackup and PathUpdate) to
-        /// PathBackup/CurrentVersion, unpacks the package of LastLoadedVersion over the application
-        /// folder and, when asked, starts PathApplication again. A failure is logged; a missing
-        /// package stops it before anything is copied.
+        /// PathBackup/CurrentVersion, then unpacks the package of LastLoadedVersion into the
+        /// application folder. A file the package replaces is first moved onto its backup copy
+        /// (Windows lets a loaded .exe/.dll be renamed, never written over), so no file is written
+        /// over in place. When asked, PathApplication is started again once this process has ended:
+        /// on Windows a hidden PowerShell waits for this process's id and then starts it, so the new
+        /// copy does not meet its single-instance check; elsewhere it is started at once. A failure
+        /// is logged; a missing package stops it before anything is copied.
         /// </summary>
         public void RunUpdate(bool restart)
         {
@@ -217,10 +221,27 @@ namespace CommonClasses
                 }
                 Log.Information($"Update > {appDir} backed up to {backupDir}");
 
-                package.ExtractToDirectory(appDir, true);
+                foreach (var entry in package.Entries)
+                {
+                    string target = Path.GetFullPath(Path.Combine(appDir, entry.FullName));
+                    Directory.CreateDirectory(Path.GetDirectoryName(target));
+                    if (entry.Name.Length == 0)
+                        continue;
+                    if (File.Exists(target))
+                        File.Move(target, Path.Combine(backupDir, Path.GetRelativePath(appDir, target)), true);
+                    entry.ExtractToFile(target);
+                }
                 Log.Information($"Update > {Component} {LastLoadedVersion} applied to {appDir}");
 
-                if (restart)
+                if (restart && OperatingSystem.IsWindows())
+                    Process.Start(new ProcessStartInfo("powershell")
+                    {
+                        ArgumentList = { "-NoProfile", "-WindowStyle", "Hidden", "-Command",
+                            $"Wait-Process -Id {Environment.ProcessId}; Start-Process -FilePath '{PathApplication.Replace("'", "''")}' -WorkingDirectory '{appDir.Replace("'", "''")}'" },
+                        UseShellExecute = false,
+                        CreateNoWindow = true
+                    });
+                else if (restart)
                     Process.Start(new ProcessStartInfo(PathApplication) { UseShellExecute = false, WorkingDirectory = appDir });
             }
             catch (Exception e)
