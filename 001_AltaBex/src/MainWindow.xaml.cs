@@ -117,8 +117,8 @@ namespace AltaBex
         #region Terminals tab
 
         /// <summary>
-        /// GET /api/devices through the view model (it waits until the server answers), then the
-        /// Reports tab's terminal list is rebuilt from the result.
+        /// GET /api/devices through the view model (it waits for the server to answer and shows the
+        /// count or the failure), then the Reports tab's terminal list is rebuilt from the result.
         /// </summary>
         private async Task ReloadTerminals()
         {
@@ -128,7 +128,6 @@ namespace AltaBex
             {
                 await viewModel.LoadPOSTerminalsAsync();
                 viewModel.UpdateListPOSTerminals();
-                viewModel.POSTerminalsRefreshStatus = $"Терміналів: {viewModel.POSTerminalsData.Count}";
             }
             finally
             {

@@ -41,6 +41,8 @@ namespace AltaBex
 	public class MainWindowViewModel : INotifyPropertyChanged
     {
 		private CancellationTokenSource cancellationTokenSource;
+		// How long a request waits for the server to answer before it gives up.
+		private const int ServerWaitSeconds = 60;
 
 		private string currentVersion = string.Empty;
         private readonly string[] mainButtons = { "btn_POSTerminals", "btn_POSReports", "btn_POSServer", "btn_Console", "btn_AnyDesk", "btn_Instruction", "btn_Support" };
@@ -85,8 +87,9 @@ namespace AltaBex
             {
                 // The change is announced only when the text parses as an unsigned integer and
                 // differs from the current value.
-                if (_Server_Port.ToString() != value && uint.TryParse(value, out _Server_Port))
+                if (_Server_Port.ToString() != value && uint.TryParse(value, out uint port))
                 {
+                    _Server_Port = port;
                     OnPropertyChanged(nameof(Server_Port));
                 }
 
@@ -159,8 +162,9 @@ namespace AltaBex
             get => _freqVerifyUpdate.ToString();
             set
             {
-                if ( !_freqVerifyUpdate.ToString().Equals(value) && uint.TryParse(value, out _freqVerifyUpdate))
+                if ( !_freqVerifyUpdate.ToString().Equals(value) && uint.TryParse(value, out uint frequency))
                 {
+                    _freqVerifyUpdate = frequency;
                     OnPropertyChanged(nameof(FreqVerifyUpdate));
                 }
             }
@@ -171,8 +175,9 @@ namespace AltaBex
             get => _updateDay.ToString();
             set
             {
-                if (! _updateDay.ToString().Equals(value) && uint.TryParse(value, out _updateDay))
+                if (! _updateDay.ToString().Equals(value) && uint.TryParse(value, out uint day))
                 {
+                    _updateDay = day;
                     OnPropertyChanged(nameof(UpdateDay));
                 }
             }
@@ -183,8 +188,9 @@ namespace AltaBex
             get => _limitDaysLogs.ToString();
             set
             {
-                if (! _limitDaysLogs.ToString().Equals(value) && uint.TryParse(value, out _limitDaysLogs))
+                if (! _limitDaysLogs.ToString().Equals(value) && uint.TryParse(value, out uint days))
                 {
+                    _limitDaysLogs = days;
                     OnPropertyChanged(nameof(LimitDaysLogs));
                 }
             }
@@ -326,7 +332,7 @@ namespace AltaBex
 
         public void Close()
         {
-			// Only cancels terminal loads that have not started yet. See LoadPOSTerminalsAsync.
+			// Cancels terminal loads that have not started yet and ends a wait for the server.
 			cancellationTokenSource.Cancel();
 		}
         protected virtual void OnPropertyChanged(string propertyName)
@@ -337,7 +343,7 @@ namespace AltaBex
         private static bool IsHostAvailable(string host)
         {
            
-            Ping pingSender = new Ping();
+            using Ping pingSender = new Ping();
 
             try
             {
@@ -379,9 +385,10 @@ namespace AltaBex
             POSTerminalsRefreshStatus = $"Пошук сервера за адресою {host} ...";
             
             // Blocks the calling thread, retrying once a second until the host answers a ping and
-            // then until the port accepts a TCP connection. There is no timeout or cancellation,
-            // so it only ever returns true, and only once the server is reachable.
-            for (; (isHost = IsHostAvailable(host)) == false;)
+            // then until the port accepts a TCP connection. It gives up with false after
+            // ServerWaitSeconds, or when Close cancels.
+            DateTime waitUntil = DateTime.Now.AddSeconds(ServerWaitSeconds);
+            for (; (isHost = IsHostAvailable(host)) == false && DateTime.Now < waitUntil && !cancellationTokenSource.IsCancellationRequested;)
             {
                 Console.WriteLine($"Адреса {host} недоступна. Очікування...");
                 Thread.Sleep(1000);
@@ -392,14 +399,12 @@ namespace AltaBex
             POSTerminalsRefreshStatus = $"Спроба підключення до {host}:{port} ...";
 
 
-            for (; (isPort = IsPortOpen(host, port)) == false;)
+            for (; isHost && (isPort = IsPortOpen(host, port)) == false && DateTime.Now < waitUntil && !cancellationTokenSource.IsCancellationRequested;)
             {
                 Console.WriteLine($"Порт {port} на адресі {host} закритий. Очікування...");
                 Thread.Sleep(1000);
             }
 
-            // Both flags are true whenever control gets here, because each loop exits only on
-            // success.
             return isHost & isPort;
         }
 
@@ -466,8 +471,8 @@ namespace AltaBex
 				{
 					//Отправляем запрос и читаем ответ
 					var httpRequest = (HttpWebRequest)WebRequest.Create($"http://{Server_IP}:{Server_Port}/api/devices");
-					var httpResponse = httpRequest.GetResponse();
-					var stream = new StreamReader(httpResponse.GetResponseStream());
+					using var httpResponse = httpRequest.GetResponse();
+					using var stream = new StreamReader(httpResponse.GetResponseStream());
 					var result = stream.ReadToEnd();
 					DeviceDTO[] arrayObjects = JsonConvert.DeserializeObject<DeviceDTO[]>(result);
 					
@@ -476,10 +481,22 @@ namespace AltaBex
 						data.Add(item);
                     }
 				}
-				catch (Exception) { }
+				catch (Exception ex)
+				{
+					// The list shown so far stays.
+					Log.Error(ex, "Load terminals");
+					POSTerminalsRefreshStatus = $"Помилка завантаження терміналів: {ex.Message}";
+					return;
+				}
+			}
+			else
+			{
+				POSTerminalsRefreshStatus = $"Сервер {Server_IP}:{Server_Port} недоступний";
+				return;
 			}
 
             POSTerminalsData = data;
+            POSTerminalsRefreshStatus = $"Терміналів: {data.Count}";
 
 		}
 
@@ -487,8 +504,8 @@ namespace AltaBex
         {
             try
             {
-                // The token can only stop the work before it starts. LoadPOSTerminals never checks
-                // it, so Close does not end a wait already running inside IsServerRunning.
+                // The token stops the work before it starts; IsServerRunning checks it too, so Close
+                // also ends a wait already running there.
                 await Task.Run(() => { LoadPOSTerminals(); }, cancellationTokenSource.Token);
             }
             catch (OperationCanceledException)
@@ -551,7 +568,7 @@ namespace AltaBex
                         // Device "7" with merchant "3" posts to /api/pos/7/print_batch_totals/3,
                         // and without a merchant to /api/pos/7/print_batch_totals. The call blocks
                         // on Result.
-                        HttpResponseMessage response = client.PostAsync($"http://{Server_IP}:{Server_Port}/api/pos/{device_id}/print_batch_totals{(string.IsNullOrWhiteSpace(merchant_id) ? "" : $"/{merchant_id}")}", null).Result;
+                        HttpResponseMessage response = client.PostAsync($"http://{Server_IP}:{Server_Port}/api/pos/{device_id}/print_batch_totals{(string.IsNullOrWhiteSpace(merchant_id) ? "" : $"/{merchant_id}")}", null).GetAwaiter().GetResult();
 
 						result = response.IsSuccessStatusCode;
 						if (!result)
@@ -589,7 +606,7 @@ namespace AltaBex
 					try
 					{
 						// Same URL rule as the X report, but with the settlement endpoint.
-						HttpResponseMessage response = client.PostAsync($"http://{Server_IP}:{Server_Port}/api/pos/{device_id}/settlement{(string.IsNullOrWhiteSpace(merchant_id) ? "" : $"/{merchant_id}")}", null).Result;
+						HttpResponseMessage response = client.PostAsync($"http://{Server_IP}:{Server_Port}/api/pos/{device_id}/settlement{(string.IsNullOrWhiteSpace(merchant_id) ? "" : $"/{merchant_id}")}", null).GetAwaiter().GetResult();
 
 						result = response.IsSuccessStatusCode;
 						if (!result)
@@ -714,7 +731,7 @@ namespace AltaBex
 
 					try
 					{
-						HttpResponseMessage response = client.DeleteAsync($"http://{Server_IP}:{Server_Port}/api/devices/{id}").Result;
+						HttpResponseMessage response = client.DeleteAsync($"http://{Server_IP}:{Server_Port}/api/devices/{id}").GetAwaiter().GetResult();
 
 						// Success means both the DELETE and the following saveconfig POST
 						// succeeded. The DELETE accepts any 2xx status, but saveconfig must return
@@ -723,7 +740,7 @@ namespace AltaBex
 						result = response.IsSuccessStatusCode;
 						if (result)
 						{
-							response = client.PostAsync($"http://{Server_IP}:{Server_Port}/api/pos/saveconfig", null).Result;
+							response = client.PostAsync($"http://{Server_IP}:{Server_Port}/api/pos/saveconfig", null).GetAwaiter().GetResult();
 							result = (response.StatusCode == HttpStatusCode.OK);
 							if (result) 
 							{

@@ -3,7 +3,7 @@
 // (0x06) and then a frame with its state ("PosState=0"), or EOT (0x04) when it refuses
 // (--kkm-eot). Any other frame is a command: STX (0x02), "03", '=', the operation symbol, FS
 // (0x1C), then tag=value pairs separated by FS (UTF-8). The answer is an SSI-style frame (02 66 01,
-// length, JSON, LRC): to the terminal-id symbol (Cyrillic 'Т', U+0422) the register's ids
+// length, JSON, LRC): to the terminal-id symbol 'T' the register's ids
 // {"terminalId","merchantId"}; to another symbol or a malformed command an "errorDescription".
 using System.IO;
 using System.Text;
@@ -55,7 +55,7 @@ namespace TerminalSimulator
             if (fields[0].Length != 5 || !fields[0].StartsWith("\u000203="))
                 return new JsonObject { ["errorDescription"] = "Malformed command" };
             char symbol = fields[0][4];
-            if (symbol != '\u0422')
+            if (symbol != 'T')
                 return new JsonObject { ["errorDescription"] = "Operation " + symbol + " is not supported" };
             return new JsonObject { ["terminalId"] = TerminalId, ["merchantId"] = "M" + TerminalId.Substring(1) };
         }

@@ -1,4 +1,5 @@
 using System.Net;
+using System.Net.Sockets;
 using System.Net.Http;
 using System.Threading.Tasks;
 using TerminalSimulator;
@@ -62,6 +63,22 @@ namespace POSServer.Tests
             var info = await server.Json(HttpMethod.Post, "/api/device/PrivatJSON/information", $"{{\"host\":\"127.0.0.1\",\"port\":{simulator.PrivatPort}}}", HttpStatusCode.ServiceUnavailable);
             Assert.Equal(9024, (int)info["code"]);
             Assert.Contains("Device busy", (string)info["description"]);
+        }
+
+        [Fact]
+        public async Task TerminalClosingWithoutAReplyFailsTheCommand()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var terminal = Task.Run(async () =>
+            {
+                using var client = await listener.AcceptTcpClientAsync();
+                await client.GetStream().ReadAsync(new byte[1024]);
+            });
+            var info = await server.Json(HttpMethod.Post, "/api/device/PrivatJSON/information", $"{{\"host\":\"127.0.0.1\",\"port\":{((IPEndPoint)listener.LocalEndpoint).Port}}}", HttpStatusCode.ServiceUnavailable);
+            Assert.Equal(9000, (int)info["code"]);
+            await terminal;
+            listener.Stop();
         }
 
         [Fact]

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -28,7 +29,10 @@ namespace POSServer.Tests
         public async Task RegisteredDevicesAreListedAndFilteredByRegistrationCode()
         {
             string tcp = Id("tcp"), rs = Id("rs"), linux = Id("lx"), code = Id("code");
-            await server.Json(HttpMethod.Post, "/api/devices/register", Dto(tcp, code, "{\"host\":\"127.0.0.1\",\"port\":9100}"));
+            var request = new HttpRequestMessage(HttpMethod.Post, "/api/devices/register") { Content = new StringContent(Dto(tcp, code, "{\"host\":\"127.0.0.1\",\"port\":9100}"), Encoding.UTF8, "application/json") };
+            request.Headers.Accept.ParseAdd("application/json");
+            var registered = JToken.Parse(await (await server.Http.SendAsync(request)).Content.ReadAsStringAsync());
+            Assert.Equal("Verifone", (string)registered["protocol"]);
             await server.Json(HttpMethod.Post, "/api/devices/register", Dto(rs, "other", "{\"port\":3,\"baudrate\":9600}"));
             await server.Json(HttpMethod.Post, "/api/devices/register", Dto(linux, "other", "{\"port\":\"/dev/ttyS9\",\"baudrate\":9600}"));
 
@@ -85,6 +89,8 @@ namespace POSServer.Tests
             var id = Id("ws");
             var registered = JObject.Parse(await server.WebSocket("/api/devices/register", Dto(id, "wscode", "{\"host\":\"127.0.0.1\",\"port\":9100}")));
             Assert.Equal(id, (string)registered["id"]);
+            var split = Id("split");
+            Assert.Equal(split, (string)JObject.Parse(await server.WebSocket("/api/devices/register", Dto(split, "wscode", "{\"host\":\"127.0.0.1\",\"port\":9100}"), split: true))["id"]);
 
             var list = JArray.Parse(await server.WebSocket("/api/devices", "list"));
             Assert.Contains(list, d => (string)d["id"] == id);

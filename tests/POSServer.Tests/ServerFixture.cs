@@ -75,14 +75,19 @@ namespace POSServer.Tests
         }
 
         /// <summary>
-        /// Opens a WebSocket on the path, sends the message and returns the first answer.
+        /// Opens a WebSocket on the path, sends the message (in two frames when split) and returns
+        /// the first answer.
         /// </summary>
-        public async Task<string> WebSocket(string path, string message)
+        public async Task<string> WebSocket(string path, string message, bool split = false)
         {
             using var socket = new ClientWebSocket();
             using var timeout = new CancellationTokenSource(TimeSpan.FromMinutes(2));
             await socket.ConnectAsync(new Uri($"ws://127.0.0.1:{Port}{path}"), timeout.Token);
-            await socket.SendAsync(Encoding.UTF8.GetBytes(message), WebSocketMessageType.Text, true, timeout.Token);
+            var data = Encoding.UTF8.GetBytes(message);
+            var half = split ? data.Length / 2 : 0;
+            if (split)
+                await socket.SendAsync(data.AsMemory(0, half), WebSocketMessageType.Text, false, timeout.Token);
+            await socket.SendAsync(data.AsMemory(half), WebSocketMessageType.Text, true, timeout.Token);
             var buffer = new byte[64 * 1024];
             var received = await socket.ReceiveAsync(buffer, timeout.Token);
             return Encoding.UTF8.GetString(buffer, 0, received.Count);

@@ -40,18 +40,18 @@ namespace AltaBex.Controls
 
         private static void OnSelectedDateChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            (d as DatePickerCustom)?.OnSelectedDateChanged((DateTime?)e.NewValue);
+            (d as DatePickerCustom)?.OnSelectedDateChanged((DateTime?)e.NewValue, (DateTime?)e.OldValue);
         }
 
         /// <summary>
         /// The event is raised only when there are subscribers, and it is raised before the inner
         /// picker gets the new value.
         /// </summary>
-        protected virtual void OnSelectedDateChanged(DateTime? newValue)
+        protected virtual void OnSelectedDateChanged(DateTime? newValue, DateTime? oldValue = null)
         {
             if (SelectedDateChanged != null)
             {
-                var args = new SelectionChangedEventArgs(DatePicker.SelectedDateChangedEvent, new[] { newValue }, new[] { SelectedDate });
+                var args = new SelectionChangedEventArgs(DatePicker.SelectedDateChangedEvent, new[] { oldValue }, new[] { newValue });
                 SelectedDateChanged(this, args);
             }
 
@@ -62,12 +62,11 @@ namespace AltaBex.Controls
 
         /// <summary>
         /// Copies the inner picker's date outward so that bindings on SelectedDate see the user's
-        /// choice.
+        /// choice; the property's change callback raises SelectedDateChanged.
         /// </summary>
         private void OnInternalDatePickerSelectedDateChanged(object sender, SelectionChangedEventArgs e)
         {
             SelectedDate = PART_DatePickerCustom.SelectedDate;
-            OnSelectedDateChanged(SelectedDate);
         }
     }
 }

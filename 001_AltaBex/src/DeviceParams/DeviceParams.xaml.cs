@@ -161,9 +161,7 @@ namespace AltaBex.DeviceParams
 
             // btnTestConnect.ButtonContent задается в файле *.xaml
             ChangeElementContent(btnTestConnect, "TestConnect");
-            // This fallback text is read from btnSearch, not btnTestConnect, so without a
-            // translation the test button shows the search button's text while loading.
-            btnTestConnect.ButtonContentOnLoading = (string)App._loc["Connect", btnSearch.ButtonContent];
+            btnTestConnect.ButtonContentOnLoading = (string)App._loc["Connect", btnTestConnect.ButtonContent];
 
             ConfigName.Tag = App._loc["ConfigName", ConfigName.Tag];
             CodeRegistation.Tag = App._loc["CodeRegistation", CodeRegistation.Tag];
@@ -301,8 +299,11 @@ namespace AltaBex.DeviceParams
                     Duration = TimeSpan.FromSeconds(5),
                     RepeatBehavior = RepeatBehavior.Forever
                 };
+                // The angle belongs to the image's rotate transform, turning about its centre.
+                rotatedElementTestConnect.RenderTransformOrigin = new Point(0.5, 0.5);
+                rotatedElementTestConnect.RenderTransform = new RotateTransform();
                 Storyboard.SetTarget(rotationAnimation, rotatedElementTestConnect);
-                Storyboard.SetTargetProperty(rotationAnimation, new PropertyPath(RotateTransform.AngleProperty));
+                Storyboard.SetTargetProperty(rotationAnimation, new PropertyPath("(UIElement.RenderTransform).(RotateTransform.Angle)"));
                 rotationStoryboard.Children.Add(rotationAnimation);
 
                 rotationStoryboard.Begin();

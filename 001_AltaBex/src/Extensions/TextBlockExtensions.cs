@@ -70,7 +70,8 @@ namespace AltaBex.Extensions
 
         /// <summary>
         /// Markup "[[[link(URL):label]]]" splits on "[[[", "):" and "]]]" into "link(URL" and
-        /// "label". Only Run inlines are looked at.
+        /// "label"; text around the markup stays plain. Only Run inlines are looked at, the others
+        /// are kept as they are.
         /// </summary>
         public static void ApplyHyperlinks(this TextBlock textBlock)
         {
@@ -84,33 +85,47 @@ namespace AltaBex.Extensions
                 {
                     string[] hyperlinkParts = run.Text.Split(new[] { "[[[", "):", "]]]" }, StringSplitOptions.RemoveEmptyEntries);
 
-                    if (hyperlinkParts.Length == 1 || !hyperlinkParts[0].StartsWith("link("))
+                    if (hyperlinkParts.Length == 1 || !hyperlinkParts.Any(part => part.StartsWith("link(")))
                     {
                         newInlines.Add(run);
                         continue;
                     }
 
-                    // Drops the five-character "link(" prefix and leaves the URL.
-                    string url = hyperlinkParts[0].Substring(5);
-                    var linkRun = new Run(string.Join("", hyperlinkParts.Skip(1)))
+                    for (int i = 0; i < hyperlinkParts.Length; i++)
                     {
-                        Foreground = run.Foreground
-                    };
-                    var hyperlink = new Hyperlink(linkRun)
-                    {
-                        NavigateUri = new Uri(url)
-                    };
-                    hyperlink.RequestNavigate += Hyperlink_RequestNavigate;
+                        // A part that is not "link(URL" followed by its label is plain text.
+                        if (!hyperlinkParts[i].StartsWith("link(") || i + 1 == hyperlinkParts.Length)
+                        {
+                            newInlines.Add(new Run(hyperlinkParts[i]) { Foreground = run.Foreground });
+                            continue;
+                        }
 
-                    // The underline is drawn with a 1-unit pen in the run's own colour.
-                    if (linkRun.Foreground != null)
-                    {
-                        var textPen = new Pen(linkRun.Foreground, 1);
-                        var underlineDecoration = new TextDecoration(TextDecorationLocation.Underline, textPen, 0, TextDecorationUnit.FontRecommended, TextDecorationUnit.FontRecommended);
-                        hyperlink.TextDecorations = new TextDecorationCollection { underlineDecoration };
+                        // Drops the five-character "link(" prefix and leaves the URL.
+                        string url = hyperlinkParts[i].Substring(5);
+                        var linkRun = new Run(hyperlinkParts[++i])
+                        {
+                            Foreground = run.Foreground
+                        };
+                        var hyperlink = new Hyperlink(linkRun)
+                        {
+                            NavigateUri = new Uri(url)
+                        };
+                        hyperlink.RequestNavigate += Hyperlink_RequestNavigate;
+
+                        // The underline is drawn with a 1-unit pen in the run's own colour.
+                        if (linkRun.Foreground != null)
+                        {
+                            var textPen = new Pen(linkRun.Foreground, 1);
+                            var underlineDecoration = new TextDecoration(TextDecorationLocation.Underline, textPen, 0, TextDecorationUnit.FontRecommended, TextDecorationUnit.FontRecommended);
+                            hyperlink.TextDecorations = new TextDecorationCollection { underlineDecoration };
+                        }
+
+                        newInlines.Add(hyperlink);
                     }
-
-                    newInlines.Add(hyperlink);
+                }
+                else
+                {
+                    newInlines.Add(inline);
                 }
             }
 
@@ -123,20 +138,23 @@ namespace AltaBex.Extensions
 
         /// <summary>
         /// "&lt;&lt;&lt;Center:text&gt;&gt;&gt;" centres the whole TextBlock, not only that
-        /// segment. Other style names keep the text and ignore the style.
+        /// segment. Other style names keep the text and ignore the style. Text without this markup
+        /// is left as it is, with its colours and links.
         /// </summary>
         public static void ApplyTextStyle(this TextBlock textBlock)
         {
-            string[] textStyleArray = textBlock.Text.Split(new[] { "<<<", ">>>" }, StringSplitOptions.RemoveEmptyEntries);
+            string sourceText = textBlock.Text;
+            string[] textStyleArray = sourceText.Split(new[] { "<<<", ">>>" }, StringSplitOptions.RemoveEmptyEntries);
 
-            if (textStyleArray.Count() > 0)
+            if (sourceText.Contains("<<<"))
             {
                 textBlock.Text = string.Empty;
                 foreach (var textStyleText in textStyleArray)
                 {
                     var schemaParts = textStyleText.Split(':');
 
-                    if (schemaParts.Length > 1)
+                    // Only a segment inside the markup has a style name before its colon.
+                    if (schemaParts.Length > 1 && sourceText.Contains("<<<" + textStyleText + ">>>"))
                     {
                         string style = schemaParts[0].Trim();
                         var run = new Run(string.Join(":", schemaParts.Skip(1)));

@@ -15,6 +15,7 @@ namespace CommonClasses
     {
         private readonly IFormatProvider _formatProvider;
         private readonly ITextFormatter _textFormatter;
+        private static readonly object ConsoleLock = new object();
 
         /// <summary>
         /// The format provider argument goes straight to the text formatter; the field of the same
@@ -28,11 +29,14 @@ namespace CommonClasses
         {
             var sw = new StringWriter();
             _textFormatter.Format(logEvent, sw);
-            // Colour is changed, written and reset per event, so concurrent emits from several
-            // threads can mix colours.
-            Console.ForegroundColor = GetColorForLevel(logEvent.Level);
-            Console.Write(sw.ToString());
-            Console.ResetColor();
+            // Colour is changed, written and reset per event under one lock, so concurrent emits
+            // from several threads do not mix colours.
+            lock (ConsoleLock)
+            {
+                Console.ForegroundColor = GetColorForLevel(logEvent.Level);
+                Console.Write(sw.ToString());
+                Console.ResetColor();
+            }
         }
         private ConsoleColor GetColorForLevel(LogEventLevel level)
         {

@@ -91,14 +91,13 @@ namespace CommonClasses
                                     _event.@params.Add("success", (Response1.success ? "Успіх" : "Помилка"));
                                     _event.@params.Add("error", (Response1.success ? string.Empty : string.Format("({0}) {1}", Response1.code, Response1.error)));
 
-                                    // Assumes result is present whenever the response is; a null
-                                    // result throws and falls into the catch, so the event is not
-                                    // sent.
-                                    _event.@params.Add("Terminal_Bank", Response1.result.bank_name);
+                                    // A response without a result (a failed operation) sends these
+                                    // as empty.
+                                    _event.@params.Add("Terminal_Bank", Response1.result?.bank_name);
                                     _event.@params.Add("currency", "UAH");
-                                    _event.@params.Add("transaction", Response1.result.rrn);
+                                    _event.@params.Add("transaction", Response1.result?.rrn);
                                     // Amount is in minor units; 12345 becomes 123.45.
-                                    _event.@params.Add("value", (Response1.result.amount / 100.0));
+                                    _event.@params.Add("value", (Response1.result?.amount / 100.0));
                                 }
                                 break;
                             case Result<ValidationError> ResultObject:

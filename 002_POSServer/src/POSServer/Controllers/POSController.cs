@@ -649,7 +649,7 @@ namespace POSServer.Controllers
                 Converters = new List<JsonConverter> { new StringEnumConverter() }
             });
 
-            return Ok(strContent);
+            return Content(strContent, "application/json");
         }
 
         /// <summary>
@@ -688,7 +688,7 @@ namespace POSServer.Controllers
                     type = "POS terminal"
                 });
             }
-            var deviceResult = new DeviceDTO();
+            var deviceResult = dev;
             POSServer.POSTerminals.POSInterfaceBase device = null;
             if (!Program.deviceObject.TryGetValue(dev.id, out device) || !dev.connected)
             {

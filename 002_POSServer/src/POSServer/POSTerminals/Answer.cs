@@ -624,9 +624,11 @@ namespace POSServer.POSTerminals
                                                                });
                     break;
                 }
-                // OP_PRINT leaves the response null, and getResponse returns null to the caller.
+                // OP_PRINT ends the exchange with the receipt to print, like a finished operation.
                 case PosApi.Response.OP_PRINT:
                 {
+                    responseDTO.success = true;
+                    response = Result.Ok(responseDTO);
                     break;
                 }
                 default:

@@ -110,8 +110,7 @@ namespace POSServer.POSTerminals
 
         public override int Read(byte[] buffer, int offset, int count)
         {
-            // The whole buffer is always filled from index 0; offset and count are ignored.
-            return client.Read(buffer, 0, buffer.Length);
+            return client.Read(buffer, offset, count);
         }
 
         public override void Write(byte[] buffer, int offset, int count)

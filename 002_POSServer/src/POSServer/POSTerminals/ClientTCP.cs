@@ -71,9 +71,7 @@ namespace POSServer.POSTerminals
 
         public override int Read(byte[] buffer, int offset, int count)
         {
-            // Like the serial client, this reads into the whole buffer from index 0, ignoring
-            // offset and count.
-            return stream.Read(buffer, 0, buffer.Length);
+            return stream.Read(buffer, offset, count);
         }
 
         public override void Write(byte[] buffer, int offset, int count)

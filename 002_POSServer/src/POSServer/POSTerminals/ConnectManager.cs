@@ -140,8 +140,9 @@ namespace POSServer.POSTerminals
                 Log.Information("Start read data from terminal");
 
                 bool wait = true;
-                // Keeps reading until a chunk ends in a zero byte; a reply whose terminator lands
-                // mid-chunk keeps the loop waiting until the read timeout throws.
+                // Keeps reading until a chunk ends in a zero byte or the terminal closes the link; a
+                // reply whose terminator lands mid-chunk keeps the loop waiting until the read
+                // timeout throws.
                 while (wait)
                 {
                     try
@@ -157,6 +158,10 @@ namespace POSServer.POSTerminals
                                 wait = false;
                             }
                             Log.Information("Data > HEX : " + BitConverter.ToString(buffer, 0, len));
+                        }
+                        else
+                        {
+                            wait = false;
                         }
                     }
                     catch (System.Exception ex)

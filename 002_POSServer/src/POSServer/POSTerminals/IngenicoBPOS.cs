@@ -37,7 +37,7 @@ namespace POSServer.POSTerminals
             // Without device settings, only the TCP port is preset, and the connection mode stays
             // at the Config default.
             config.portIP = 3000;
-            PathToLogs = pathToLogs;
+            PathToLogs = pathToLogs ?? (string)Program.settings.Consts[CommonClasses.Consts.TypeConst.pathLogs];
 
             if (!CreateObject())
                 throw new Exception(lastValidationError.msg);
@@ -47,7 +47,7 @@ namespace POSServer.POSTerminals
         {
             PathToLogs = pathToLogs ?? (string)Program.settings.Consts[CommonClasses.Consts.TypeConst.pathLogs];
             id = deviceConfig.id;
-            isConfirmEnabled = deviceConfig.protocol == CommonClasses.ProtocolType.BPOS1_NO_CONFIRM;
+            isConfirmEnabled = deviceConfig.protocol != CommonClasses.ProtocolType.BPOS1_NO_CONFIRM;
             isPrivatBank = deviceConfig.type == CommonClasses.DeviceType.privatbank;
 
             if (deviceConfig.properties is CommonClasses.TCPConnectProperties tcp)
@@ -205,7 +205,7 @@ namespace POSServer.POSTerminals
             DateTime dtStart = DateTime.Now;
             while (go)
             {
-                if (POSTerminal.LastResult() == 2 && LastStatMsgCode == POSTerminal.LastStatMsgCode)
+                if (POSTerminal.LastResult == 2 && LastStatMsgCode == POSTerminal.LastStatMsgCode)
                 {
                     res = true;
                     go = false;

@@ -40,8 +40,8 @@ namespace POSServer.POSTerminals
             // driver gets an empty connect path.
             posApi = new PosApi();
 
-            // Path.Combine with a null pathToLogs throws, so a log folder must be supplied even
-            // though the parameter is optional.
+            // Without a log folder the driver logs into the server's logs folder.
+            pathToLogs ??= (string)Program.settings.Consts[CommonClasses.Consts.TypeConst.pathLogs];
             _driver = new POSDriver
             {
                 posApi = posApi,
@@ -61,6 +61,7 @@ namespace POSServer.POSTerminals
         /// <param name="deviceConfig"></param>
         public VerifonePrintec(DeviceDTO deviceConfig, string? pathToLogs = null)
         {
+            pathToLogs ??= (string)Program.settings.Consts[CommonClasses.Consts.TypeConst.pathLogs];
             id = deviceConfig.id;
             posApi = new PosApi();
 

@@ -24,6 +24,8 @@ namespace POSServer.WebSocketService
         public Action<WebSocket> OnClose { get; set; } = delegate(WebSocket webSocket) { };
         public Action<WebSocket, string> OnMessage { get; set; } = delegate (WebSocket webSocket, string message) { };
         private readonly WebSocket _socket; 
+        // One send at a time on the socket: the message handlers do not wait for their answers.
+        private readonly SemaphoreSlim sending = new SemaphoreSlim(1, 1);
         private readonly Uri Uri;
         public static string Language { get; set; } = "ua";
 
@@ -44,31 +46,40 @@ namespace POSServer.WebSocketService
 
         public async Task SendAsync(WebSocket socket, string message)
         {
-            bool sendAnswer = true;
-            while (sendAnswer)
+            await sending.WaitAsync();
+            try
             {
-                if (socket.State == WebSocketState.Open)
+                bool sendAnswer = true;
+                while (sendAnswer)
                 {
-                    Byte[] send_data;
-                    byte[] type_message = Encoding.UTF8.GetBytes(message);
-                    send_data = type_message;
+                    if (socket.State == WebSocketState.Open)
+                    {
+                        Byte[] send_data;
+                        byte[] type_message = Encoding.UTF8.GetBytes(message);
+                        send_data = type_message;
 
-                    try
+                        try
+                        {
+                            await socket.SendAsync(new ArraySegment<byte>(send_data, 0, send_data.Length), WebSocketMessageType.Text, true, CancellationToken.None);
+                            Console.WriteLine("Return : " + message);
+                            Console.WriteLine("HEX : " + BitConverter.ToString(send_data.Take(send_data.Length).ToArray()));
+                            sendAnswer = false;
+                        }
+                        catch (Exception ex)
+                        {
+                            Console.WriteLine("Exception > " + ex.Message);
+                            sendAnswer = false;
+                        }
+                    }
+                    else
                     {
-                        await socket.SendAsync(new ArraySegment<byte>(send_data, 0, send_data.Length), WebSocketMessageType.Text, true, CancellationToken.None);
-                        Console.WriteLine("Return : " + message);
-                        Console.WriteLine("HEX : " + BitConverter.ToString(send_data.Take(send_data.Length).ToArray()));
                         sendAnswer = false;
-                    }
-                    catch (Exception ex)
-                    {
-                        Console.WriteLine("Exception > " + ex.Message);
-                    }
+                    }                
                 }
-                else
-                {
-                    sendAnswer = false;
-                }                
+            }
+            finally
+            {
+                sending.Release();
             }
         }
 
@@ -93,6 +104,13 @@ namespace POSServer.WebSocketService
                             break;
                     }
                 });
+                // Answers the client's close frame after the answer being sent.
+                if (_socket.State == WebSocketState.CloseReceived)
+                {
+                    await sending.WaitAsync();
+                    await _socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, null, CancellationToken.None);
+                    sending.Release();
+                }
             }
             catch (Exception ex)
             {
@@ -105,8 +123,15 @@ namespace POSServer.WebSocketService
             Byte[] buffer = new Byte[BufferSize];
             while (socket.State == WebSocketState.Open)
             {   
-                WebSocketReceiveResult bytesReceived = await socket.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None);
-                handler(bytesReceived, buffer);
+                // A message may come in several frames; the handler gets it whole.
+                using var message = new System.IO.MemoryStream();
+                WebSocketReceiveResult bytesReceived;
+                do
+                {
+                    bytesReceived = await socket.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None);
+                    message.Write(buffer, 0, bytesReceived.Count);
+                } while (!bytesReceived.EndOfMessage);
+                handler(new WebSocketReceiveResult((int)message.Length, bytesReceived.MessageType, true), message.ToArray());
             }
         }
 
@@ -258,6 +283,7 @@ namespace POSServer.WebSocketService
             }
 
             if (acceptSocket) await __this__.Run();
+            else await socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, null, CancellationToken.None);
         }
 
         public static void Map(Microsoft.AspNetCore.Builder.IApplicationBuilder app)

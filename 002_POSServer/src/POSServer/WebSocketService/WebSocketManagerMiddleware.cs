@@ -27,22 +27,30 @@ namespace POSServer.WebSocketService
 
                 _connection.OnOpen(socket);
 
-                await Receive(socket, (result, buffer) =>
+                try
                 {
-                    switch (result.MessageType)
+                    await Receive(socket, (result, buffer) =>
                     {
-                        case WebSocketMessageType.Text:
-                            string s = Encoding.UTF8.GetString(buffer, 0, result.Count);
-                            _connection.OnMessage(socket, s);
-                            break;
-                        case WebSocketMessageType.Binary:
-                            _connection.OnBinary(socket, buffer);
-                            break;
-                        case WebSocketMessageType.Close:
-                            _connection.OnClose(socket);
-                            break;
-                    }
-                });
+                        switch (result.MessageType)
+                        {
+                            case WebSocketMessageType.Text:
+                                string s = Encoding.UTF8.GetString(buffer, 0, result.Count);
+                                _connection.OnMessage(socket, s);
+                                break;
+                            case WebSocketMessageType.Binary:
+                                _connection.OnBinary(socket, buffer);
+                                break;
+                            case WebSocketMessageType.Close:
+                                _connection.OnClose(socket);
+                                break;
+                        }
+                    });
+                }
+                catch (Exception)
+                {
+                    // The client went away without a close frame.
+                    _connection.OnClose(socket);
+                }
             }
             else
             {
@@ -56,8 +64,15 @@ namespace POSServer.WebSocketService
 
             while (socket.State == WebSocketState.Open)
             {
-                WebSocketReceiveResult result = await socket.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None);
-                handler(result, buffer);
+                // A message may come in several frames; the handler gets it whole.
+                using var message = new System.IO.MemoryStream();
+                WebSocketReceiveResult result;
+                do
+                {
+                    result = await socket.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None);
+                    message.Write(buffer, 0, result.Count);
+                } while (!result.EndOfMessage);
+                handler(new WebSocketReceiveResult((int)message.Length, result.MessageType, true), message.ToArray());
             }
         }
     }

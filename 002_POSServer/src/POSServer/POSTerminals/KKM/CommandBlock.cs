@@ -239,9 +239,10 @@ namespace POSServer.POSTerminals.KKM
                         Array.Reverse(buffer, 3, 2);
                         ushort bufferLength = BitConverter.ToUInt16(buffer, 3);
 
-                        // Reads the body plus one trailing byte; the extra byte is consistent with
-                        // a one-byte check value such as the XOR computed by LRC.
+                        // Reads the body plus its trailing LRC byte, the XOR of the body's bytes.
                         buffer = _device.ReadData(bufferLength + 1);
+                        if (!readSTX || LRC(buffer.Take(bufferLength).ToArray()) != buffer[bufferLength])
+                            throw ExceptionExtension.GetServiceCommandException(TerminalStatuses.CommandExecutionError, "wrong frame from the terminal");
                         result = getResponse(Newtonsoft.Json.Linq.JObject.Parse(Encoding.UTF8.GetString(buffer, 0, bufferLength)));
 
                     }

@@ -12,7 +12,7 @@ namespace POSServer.POSTerminals.KKM
     internal class KKM20 : POSInterfaceBase
     {
         #region PRIVATE_ATTRIBUTES
-        private static ILogger logger;
+        private ILogger logger;
         private string PathToLogs;
         private bool _NeedReconnect = true;
         private CommonClasses.DeviceDTO deviceDTO;
@@ -26,7 +26,7 @@ namespace POSServer.POSTerminals.KKM
         /// <param name="pathToLogs"></param>
         public KKM20(string pathToLogs = null)
         {
-            PathToLogs = pathToLogs;
+            PathToLogs = pathToLogs ?? (string)Program.settings.Consts[CommonClasses.Consts.TypeConst.pathLogs];
             logger = CommonClasses.Logs.loggerConfiguration(System.IO.Path.Combine(PathToLogs, "KKM20_.log"), 31, SentryPointLog: SentryPointLog).CreateLogger();
         }
 

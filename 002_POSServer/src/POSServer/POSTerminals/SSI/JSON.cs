@@ -16,11 +16,7 @@ namespace POSServer.POSTerminals.SSI
 
         private CommonClasses.DeviceDTO deviceDTO;
         private string PathToLogs;
-        /// <summary>
-        /// Static, so every instance shares one logger, and the most recently constructed instance
-        /// replaces it for all of them.
-        /// </summary>
-        private static Serilog.ILogger logger;
+        private Serilog.ILogger logger;
         private bool _NeedReconnect = true;
         private string SentryPointLog = @"https://SENTRY_PUBLIC_KEY@sentry.example/17";
 
@@ -29,13 +25,12 @@ namespace POSServer.POSTerminals.SSI
         #endregion
 
         /// <summary>
-        /// pathToLogs defaults to null, but Path.Combine throws on a null argument, so callers must
-        /// pass a log directory.
+        /// Without pathToLogs the driver logs into the server's logs folder.
         /// </summary>
         internal JSON(CommonClasses.DeviceDTO deviceConfig, string pathToLogs = null) : base()
         {
             this.deviceDTO = deviceConfig;
-            this.PathToLogs = pathToLogs;
+            this.PathToLogs = pathToLogs ?? (string)Program.settings.Consts[CommonClasses.Consts.TypeConst.pathLogs];
             // The trailing underscore in the file name leaves room for the rolling suffix that the
             // logger configuration appends; 31 is passed along with it as a retention setting.
             string fileLogAll = Path.Combine(PathToLogs, "ssijson_.log");

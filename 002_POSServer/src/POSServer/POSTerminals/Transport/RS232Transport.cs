@@ -235,8 +235,7 @@ namespace POSServer.POSTerminals.Transport
         {
             try
             {
-                // offset and count are ignored; the whole buffer is always sent.
-                memoryStream.Write(buffer, 0, buffer.Length);
+                memoryStream.Write(buffer, offset, count);
                 client.Write(memoryStream.ToArray(), 0, (int)memoryStream.Length);
             }
             finally

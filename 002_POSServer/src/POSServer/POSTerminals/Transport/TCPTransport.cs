@@ -64,8 +64,7 @@ namespace POSServer.POSTerminals.Transport
         //-------------------------------------------------------------------------
         public int Read(byte[] buffer, int offset, int count)
         {
-            // offset and count are ignored; reads always start at 0 and can fill the whole buffer.
-            return networkStream.Read(buffer, 0, buffer.Length);
+            return networkStream.Read(buffer, offset, count);
         }
 
         public bool TryRead(byte[] buffer, int offset, int count, out int bytesRead)
@@ -79,9 +78,9 @@ namespace POSServer.POSTerminals.Transport
             }
             catch (Exception oEx)
             {
-                // Unlike the serial transport, a failure here is thrown as
-                // ServiceCommandsExceptions instead of returning false.
-                throw new ServiceCommandsExceptions(oEx);
+                // As in the serial transport, a failure returns false and is kept for ErrorCode and
+                // the messages.
+                exceptions = new ServiceCommandsExceptions(oEx);
             }
             return result;
         }
@@ -115,7 +114,7 @@ namespace POSServer.POSTerminals.Transport
             catch (Exception ex)
             {
                 memoryStream.SetLength(0);
-                throw new ServiceCommandsExceptions(ex);
+                throw exceptions = new ServiceCommandsExceptions(ex);
             }
 
             finally
@@ -137,7 +136,7 @@ namespace POSServer.POSTerminals.Transport
             catch (Exception ex)
             {
                 memoryStream.SetLength(0);
-                throw new ServiceCommandsExceptions(ex);
+                throw exceptions = new ServiceCommandsExceptions(ex);
             }
             finally
             {

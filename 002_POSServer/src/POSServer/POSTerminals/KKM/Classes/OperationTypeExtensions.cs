@@ -39,7 +39,7 @@ namespace POSServer.POSTerminals.KKM.Classes
                 case OperationType.DayCancel:
                     return 'C';
                 case OperationType.PostDayCancel:
-                    return 'с';
+                    return 'c';
                 case OperationType.Refund:
                     return 'R';
                 case OperationType.DayCorrection:
@@ -68,7 +68,7 @@ namespace POSServer.POSTerminals.KKM.Classes
                 case OperationType.LastOperationCancel:
                     return 'r';
                 case OperationType.GetTerminalID:
-                    return 'Т';
+                    return 'T';
                 case OperationType.LogIn:
                     return 'I';
                 case OperationType.LogOut:

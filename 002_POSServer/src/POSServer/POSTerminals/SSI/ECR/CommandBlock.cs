@@ -20,7 +20,8 @@ namespace POSServer.POSTerminals.SSI.ECR
         private bool _IsConnected;
 
         public uint responseCode;
-        public bool waitConfirm;
+        public volatile bool waitConfirm;
+        private const int ResponseTimeoutMs = 90000;
         private CancellationTokenSource cancellationTokenSource;
         private readonly ManualResetEvent waitForTrxComplete;
         public BaseResponseDTO baseResponse;
@@ -36,6 +37,8 @@ namespace POSServer.POSTerminals.SSI.ECR
         public void Dispose()
         {
             Disconnect();
+            cancellationTokenSource?.Dispose();
+            waitForTrxComplete?.Dispose();
         }
 
         /// <summary>
@@ -142,24 +145,23 @@ namespace POSServer.POSTerminals.SSI.ECR
 
         public bool Response()
         {
-            // Busy-waits in 500 ms steps until OnTrxComplete clears waitConfirm. There is no
-            // timeout, so if the callback never fires this never returns.
-            while (waitConfirm)
+            // Waits in 500 ms steps until OnTrxComplete clears waitConfirm, for at most
+            // ResponseTimeoutMs; a callback that never fires gives false.
+            for (int waited = 0; waitConfirm && waited < ResponseTimeoutMs; waited += 500)
             {
                 Thread.Sleep(500);
             }
 
-            return responseCode == 0;
+            return !waitConfirm && responseCode == 0;
         }
 
         private byte GetTransactionType(int processingCode)
         {
             TransactionType transactionType = TransactionType.undefined;
-            // Takes the first two digits of the processing code, padded on the right to six
-            // digits. For example, 200000 gives 20, which is Refund. Because leading zeros are
-            // lost when an int is turned into text, 3000 is padded to 300000 and read as 30, not
-            // 00.
-            if (int.TryParse(processingCode.ToString().PadRight(6, '0').Substring(0, 2), out int resp))
+            // Takes the first two digits of the six-digit processing code, with the leading zeros
+            // the int lost put back. For example, 200000 gives 20, which is Refund, and 3000
+            // (003000) gives 00, which is Purchase.
+            if (int.TryParse(processingCode.ToString().PadLeft(6, '0').Substring(0, 2), out int resp))
             {
                 switch (resp)
                 {
@@ -182,13 +184,13 @@ namespace POSServer.POSTerminals.SSI.ECR
         /// </summary>
         public BaseResponseDTO GetResponse(bool FinTrx = false, bool PPD_trx = false, bool MultiCurrency = false)
         {
-            // Wait for the transaction to complete
-            while (waitConfirm)
+            // Wait for the transaction to complete, for at most ResponseTimeoutMs
+            for (int waited = 0; waitConfirm && waited < ResponseTimeoutMs; waited += 500)
             {
                 Thread.Sleep(500);
             }
 
-            TerminalStatuses responseStatus = ECR98TerminalStatus.GetTerminalStatus(responseCode);
+            TerminalStatuses responseStatus = waitConfirm ? TerminalStatuses.TimedOut : ECR98TerminalStatus.GetTerminalStatus(responseCode);
             baseResponse = new BaseResponseDTO { success = responseStatus == TerminalStatuses.Success };
 
             ResponseDTO responseData = new ResponseDTO();
@@ -350,6 +352,7 @@ namespace POSServer.POSTerminals.SSI.ECR
         public void PerformOperationAndWait(Action<Object> operation, int timeoutMs)
         {
             baseResponse = new BaseResponseDTO { success = false };
+            waitForTrxComplete.Reset();
             cancellationTokenSource = new CancellationTokenSource();
             CancellationToken cancellationToken = cancellationTokenSource.Token;
 
