@@ -185,10 +185,7 @@ namespace POSServer.POSTerminals.SSI.ECR
         public BaseResponseDTO GetResponse(bool FinTrx = false, bool PPD_trx = false, bool MultiCurrency = false)
         {
             // Wait for the transaction to complete, for at most ResponseTimeoutMs
-            for (int waited = 0; waitConfirm && waited < ResponseTimeoutMs; waited += 500)
-            {
-                Thread.Sleep(500);
-            }
+            Response();
 
             TerminalStatuses responseStatus = waitConfirm ? TerminalStatuses.TimedOut : ECR98TerminalStatus.GetTerminalStatus(responseCode);
             baseResponse = new BaseResponseDTO { success = responseStatus == TerminalStatuses.Success };
