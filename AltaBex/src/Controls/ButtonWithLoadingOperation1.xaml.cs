@@ -4,7 +4,7 @@ using System.Windows.Controls;
 namespace AltaBex.Controls
 {
     /// <summary>
-    /// Логика взаимодействия для ButtonWithLoadingOperation.xaml
+    /// Логика взаимодействия для ButtonWithLoadingOperation1.xaml
     /// </summary>
     public partial class ButtonWithLoadingOperation1 : UserControl
     {
