@@ -93,29 +93,29 @@ namespace POSServer.Controllers
                         });
                     }
                 }
-                catch (Exception hz)
+                catch (Exception ex)
                 {
-                    Log.Fatal(hz.Message ?? "");
+                    Log.Fatal(ex.Message ?? "");
                     httpContext.Response.StatusCode = 503;
                     strContent = JsonConvert.SerializeObject(new ErrorResponse()
                     {
                         success = false,
                         code = TerminalStatuses.Exception.Code(),
-                        description = $"{TerminalStatuses.Exception.Description("ua")} => {hz.Message}",
+                        description = $"{TerminalStatuses.Exception.Description("ua")} => {ex.Message}",
                         error = TerminalStatuses.Exception.DescriptionAdditional("ua")
                     });
                     success = false;
                 }
             }
-            catch (Exception hz)
+            catch (Exception ex)
             {
-                Log.Fatal(hz.Message ?? "");
+                Log.Fatal(ex.Message ?? "");
                 httpContext.Response.StatusCode = 503;
                 strContent = JsonConvert.SerializeObject(new ErrorResponse()
                 {
                     success = false,
                     code = TerminalStatuses.Exception.Code(),
-                    description = $"{TerminalStatuses.Exception.Description("ua")} => {hz.Message}",
+                    description = $"{TerminalStatuses.Exception.Description("ua")} => {ex.Message}",
                     error = TerminalStatuses.Exception.DescriptionAdditional("ua")
                 });
                 success = false;
@@ -206,7 +206,6 @@ namespace POSServer.Controllers
             var strResult = "Ok";
             try
             {
-                var count = Program.devices.Count;
                 if (Program.devices.Count == 0)
                 {
                     Environment.Exit(0);
@@ -216,9 +215,9 @@ namespace POSServer.Controllers
                     strResult = "Abnormal close POS server.";
                 }
             }
-            catch (Exception hz)
+            catch (Exception ex)
             {
-                strResult = hz.Message;
+                strResult = ex.Message;
             }
             return strResult;
         }
@@ -387,14 +386,14 @@ namespace POSServer.Controllers
             var result = System.Text.Json.JsonSerializer.Deserialize<JsonElement>(InputStr);
             if (result.ValueKind == JsonValueKind.Undefined)
             {
-                var resfic = Result.Fail(new ErrorResponse()
+                var res = Result.Fail(new ErrorResponse()
                 {
                     success = false,
                     code = TerminalStatuses.ArgumentError.Code(),
                     description = $"{TerminalStatuses.ArgumentError.Description("ua")} > mode params invalid",
                     error = TerminalStatuses.ArgumentError.DescriptionAdditional("ua"),
                 });
-                SetResponse(resfic, ControllerContext);
+                SetResponse(res, ControllerContext);
                 return;
             }
 
@@ -419,14 +418,14 @@ namespace POSServer.Controllers
             }
             else
             {
-                var resfic = Result.Fail(new ErrorResponse()
+                var res = Result.Fail(new ErrorResponse()
                 {
                     success = false,
                     code = TerminalStatuses.ArgumentError.Code(),
                     description = $"{TerminalStatuses.ArgumentError.Description("ua")} > mode params invalid",
                     error = TerminalStatuses.ArgumentError.DescriptionAdditional("ua"),
                 });
-                SetResponse(resfic, ControllerContext);
+                SetResponse(res, ControllerContext);
             }
             return;
         }
@@ -465,8 +464,8 @@ namespace POSServer.Controllers
                 return;
             }
             httpContext.Response.StatusCode = 200;
-            var ValErrorbytes = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(res));
-            httpContext.Response.Body.Write(ValErrorbytes, 0, ValErrorbytes.Length);
+            var bytesOk = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(res));
+            httpContext.Response.Body.Write(bytesOk, 0, bytesOk.Length);
         }
 
         /// <summary>
@@ -618,8 +617,8 @@ namespace POSServer.Controllers
                 return;
             }
             httpContext.Response.StatusCode = 200;
-            var bytesNext = Encoding.UTF8.GetBytes(res.ToString());
-            httpContext.Response.Body.Write(bytesNext, 0, bytesNext.Length);
+            var bytesOk = Encoding.UTF8.GetBytes(res.ToString());
+            httpContext.Response.Body.Write(bytesOk, 0, bytesOk.Length);
         }
 
         /// <summary>
@@ -688,7 +687,6 @@ namespace POSServer.Controllers
                     type = "POS terminal"
                 });
             }
-            var deviceResult = dev;
             POSServer.POSTerminals.POSInterfaceBase device = null;
             if (!Program.deviceObject.TryGetValue(dev.id, out device) || !dev.connected)
             {
@@ -707,7 +705,6 @@ namespace POSServer.Controllers
                             if (res0.Success)
                             {
                                 dev.connected = true;
-                                deviceResult = dev;
                             }
                             else
                             {
@@ -728,7 +725,6 @@ namespace POSServer.Controllers
                             if (res1.Success)
                             {
                                 dev.connected = true;
-                                deviceResult = dev;
                             }
                             else
                             {
@@ -743,19 +739,19 @@ namespace POSServer.Controllers
                             break;
                     }
                 }
-                catch (Exception hz)
+                catch (Exception ex)
                 {
                     var r = new ValidationError()
                     {
-                        msg = hz.Message,
+                        msg = ex.Message,
                         type = "POS terminal"
                     };
-                    Log.Fatal(hz.Message);
+                    Log.Fatal(ex.Message);
                     return StatusCode(400, r);
                 }
             }
 
-            return Ok(deviceResult);
+            return Ok(dev);
         }
 
         /// <summary>
@@ -777,14 +773,14 @@ namespace POSServer.Controllers
                 else
                 {
                     httpContext.Response.StatusCode = 404;
-                    var byteS = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new ErrorResponse()
+                    var bytes = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new ErrorResponse()
                     {
                         success = false,
                         code = TerminalStatuses.Exception.Code(),
                         description = $"{TerminalStatuses.Exception.Description("ua")} > Method \"{HttpContext.Request.Path}\" not found",
                         error = TerminalStatuses.Exception.DescriptionAdditional("ua")
                     }));
-                    httpContext.Response.Body.Write(byteS, 0, byteS.Length);
+                    httpContext.Response.Body.Write(bytes, 0, bytes.Length);
                     return;
                 }
             }

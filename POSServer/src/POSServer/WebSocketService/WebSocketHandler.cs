@@ -54,15 +54,13 @@ namespace POSServer.WebSocketService
                 {
                     if (socket.State == WebSocketState.Open)
                     {
-                        Byte[] send_data;
-                        byte[] type_message = Encoding.UTF8.GetBytes(message);
-                        send_data = type_message;
+                        Byte[] send_data = Encoding.UTF8.GetBytes(message);
 
                         try
                         {
                             await socket.SendAsync(new ArraySegment<byte>(send_data, 0, send_data.Length), WebSocketMessageType.Text, true, CancellationToken.None);
                             Console.WriteLine("Return : " + message);
-                            Console.WriteLine("HEX : " + BitConverter.ToString(send_data.Take(send_data.Length).ToArray()));
+                            Console.WriteLine("HEX : " + BitConverter.ToString(send_data));
                             sendAnswer = false;
                         }
                         catch (Exception ex)
@@ -146,56 +144,56 @@ namespace POSServer.WebSocketService
             bool acceptSocket = true;
 
             WebSocket socket = await context.WebSockets.AcceptWebSocketAsync();
-            WebSocketHandler __this__ = new WebSocketHandler(socket, string.Format("{0}://{1}{2}", context.Request.Scheme, context.Request.Host, context.Request.Path)  .ToLower());
-            __this__.OnOpen += delegate (WebSocket _socket)
+            WebSocketHandler handler = new WebSocketHandler(socket, string.Format("{0}://{1}{2}", context.Request.Scheme, context.Request.Host, context.Request.Path)  .ToLower());
+            handler.OnOpen += delegate (WebSocket _socket)
             {
                 Console.WriteLine("OnOpen");
             };
-            __this__.OnClose += delegate (WebSocket _socket)
+            handler.OnClose += delegate (WebSocket _socket)
             {
                 Console.WriteLine("OnClose");
             };
 
         
-            switch (__this__.Uri.AbsolutePath)
+            switch (handler.Uri.AbsolutePath)
             {
                 case var path when path.StartsWith("/api/devices"):
-                    string sub_endpoint = __this__.Uri.Segments.Length == 4 ? __this__.Uri.Segments[3].Replace("/", "") : "info";
+                    string sub_endpoint = handler.Uri.Segments.Length == 4 ? handler.Uri.Segments[3].Replace("/", "") : "info";
                     switch (sub_endpoint)
                     {
                         case "register":
-                            __this__.OnMessage += async delegate (WebSocket _socket, string message)
+                            handler.OnMessage += async delegate (WebSocket _socket, string message)
                             {
-                                __this__.RegisterTerminalMessage(message);
+                                handler.RegisterTerminalMessage(message);
                             };
                             break;
                         case "info":
-                            __this__.OnMessage += async delegate (WebSocket _socket, string message)
+                            handler.OnMessage += async delegate (WebSocket _socket, string message)
                             {
-                                __this__.GetTerminalMessage("");
+                                handler.GetTerminalMessage("");
                             };
                             break;
                         default:
-                            __this__.OnMessage += async delegate (WebSocket _socket, string message)
+                            handler.OnMessage += async delegate (WebSocket _socket, string message)
                             {
                                 Console.WriteLine("OnMessage " + message);
-                                await __this__.SendAsync(socket, "Echo: " + message);
+                                await handler.SendAsync(socket, "Echo: " + message);
                             };
                             break;
                     }
                     break;
 
                 case var path when path.StartsWith("/api/pos"):
-                    string device_id = __this__.Uri.Segments.Length == 5? __this__.Uri.Segments[3].Replace("/", "") : "";
-                    string command = __this__.Uri.Segments.Length == 5 ? __this__.Uri.Segments[4].Replace("/", "") :
-                                     __this__.Uri.Segments.Length == 4 ? __this__.Uri.Segments[3].Replace("/", "") : "";
+                    string device_id = handler.Uri.Segments.Length == 5? handler.Uri.Segments[3].Replace("/", "") : "";
+                    string command = handler.Uri.Segments.Length == 5 ? handler.Uri.Segments[4].Replace("/", "") :
+                                     handler.Uri.Segments.Length == 4 ? handler.Uri.Segments[3].Replace("/", "") : "";
 
                     switch (command)
                     {
                         case "saveconfig":
-                            __this__.OnMessage += async delegate (WebSocket _socket, string message)
+                            handler.OnMessage += async delegate (WebSocket _socket, string message)
                             {
-                                __this__.SaveConfigMessage();
+                                handler.SaveConfigMessage();
                             };
                             break;
                         case "purchase":
@@ -203,9 +201,9 @@ namespace POSServer.WebSocketService
                             {
                                 Program.devices[device_id].AddConnection(socket);
 
-                                __this__.OnMessage += async delegate (WebSocket _socket, string message)
+                                handler.OnMessage += async delegate (WebSocket _socket, string message)
                                 {
-                                    __this__.PurchaseTerminalMessage(device_id, message);
+                                    handler.PurchaseTerminalMessage(device_id, message);
                                 };
                             }
                             else
@@ -218,7 +216,7 @@ namespace POSServer.WebSocketService
                                     description = TerminalStatuses.DeviceIdNotFound.Description(Language),
                                     error = TerminalStatuses.DeviceIdNotFound.DescriptionAdditional(Language)
                                 };
-                                await __this__.SendAsync(socket, Newtonsoft.Json.JsonConvert.SerializeObject(error));
+                                await handler.SendAsync(socket, Newtonsoft.Json.JsonConvert.SerializeObject(error));
                             }
                         break;
 
@@ -227,9 +225,9 @@ namespace POSServer.WebSocketService
                             {
                                 Program.devices[device_id].AddConnection(socket);
 
-                                __this__.OnMessage += async delegate (WebSocket _socket, string message)
+                                handler.OnMessage += async delegate (WebSocket _socket, string message)
                                 {
-                                    __this__.CancelledTerminalMessage(device_id, message);
+                                    handler.CancelledTerminalMessage(device_id, message);
                                 };
                             }
                             else
@@ -242,7 +240,7 @@ namespace POSServer.WebSocketService
                                     description = TerminalStatuses.DeviceIdNotFound.Description(Language),
                                     error = TerminalStatuses.DeviceIdNotFound.DescriptionAdditional(Language)
                                 };
-                                await __this__.SendAsync(socket, Newtonsoft.Json.JsonConvert.SerializeObject(error));
+                                await handler.SendAsync(socket, Newtonsoft.Json.JsonConvert.SerializeObject(error));
                             }
                         break;
 
@@ -251,9 +249,9 @@ namespace POSServer.WebSocketService
                             {
                                 Program.devices[device_id].AddConnection(socket);
 
-                                __this__.OnMessage += async delegate (WebSocket _socket, string message)
+                                handler.OnMessage += async delegate (WebSocket _socket, string message)
                                 {
-                                    __this__.LastResultTerminalMessage(device_id, message);
+                                    handler.LastResultTerminalMessage(device_id, message);
                                 };
                             }
                             else
@@ -266,23 +264,23 @@ namespace POSServer.WebSocketService
                                     description = TerminalStatuses.DeviceIdNotFound.Description(Language),
                                     error = TerminalStatuses.DeviceIdNotFound.DescriptionAdditional(Language)
                                 };
-                                await __this__.SendAsync(socket, Newtonsoft.Json.JsonConvert.SerializeObject(error));
+                                await handler.SendAsync(socket, Newtonsoft.Json.JsonConvert.SerializeObject(error));
                             }
                         break;
 
 
                         default:
-                            __this__.OnMessage += async delegate (WebSocket _socket, string message)
+                            handler.OnMessage += async delegate (WebSocket _socket, string message)
                             {
                                 Console.WriteLine("OnMessage " + message);
-                                await __this__.SendAsync(socket, "Echo: " + message);
+                                await handler.SendAsync(socket, "Echo: " + message);
                             };
                             break;
                     }
                     break;
             }
 
-            if (acceptSocket) await __this__.Run();
+            if (acceptSocket) await handler.Run();
             else await socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, null, CancellationToken.None);
         }
 
@@ -302,7 +300,7 @@ namespace POSServer.WebSocketService
             {
                 Result result = POSWebService.GetDeviceData(data);
 
-                if (result is Result<CommonClasses.DeviceDTO[]> responseOKToMarketInfo) SendAsync(_socket, Newtonsoft.Json.JsonConvert.SerializeObject(responseOKToMarketInfo._data));
+                if (result is Result<CommonClasses.DeviceDTO[]> responseOK) SendAsync(_socket, Newtonsoft.Json.JsonConvert.SerializeObject(responseOK._data));
                 else
                 if (result is Result<CommonClasses.HTTPValidationError> responseHTTPValidationError) SendAsync(_socket, Newtonsoft.Json.JsonConvert.SerializeObject(responseHTTPValidationError._data));
                 else
@@ -344,7 +342,7 @@ namespace POSServer.WebSocketService
 
                 Result result = POSWebService.RegisterDevice(data);
 
-                if (result is Result<CommonClasses.DeviceDTO> responseOKToMarketInfo) SendAsync(_socket, Newtonsoft.Json.JsonConvert.SerializeObject(responseOKToMarketInfo._data));
+                if (result is Result<CommonClasses.DeviceDTO> responseOK) SendAsync(_socket, Newtonsoft.Json.JsonConvert.SerializeObject(responseOK._data));
                 else
                 if (result is Result<CommonClasses.HTTPValidationError> responseHTTPValidationError) SendAsync(_socket, Newtonsoft.Json.JsonConvert.SerializeObject(responseHTTPValidationError._data));
                 else
@@ -384,7 +382,7 @@ namespace POSServer.WebSocketService
             {
                 Result result = POSWebService.SaveConfig();
 
-                if (result is Result<CommonClasses.BaseResponseDTO> responseOKToMarketInfo) SendAsync(_socket, Newtonsoft.Json.JsonConvert.SerializeObject(responseOKToMarketInfo._data));
+                if (result is Result<CommonClasses.BaseResponseDTO> responseOK) SendAsync(_socket, Newtonsoft.Json.JsonConvert.SerializeObject(responseOK._data));
                 else
                 if (result is Result<CommonClasses.HTTPValidationError> responseHTTPValidationError) SendAsync(_socket, Newtonsoft.Json.JsonConvert.SerializeObject(responseHTTPValidationError._data));
                 else
@@ -432,7 +430,7 @@ namespace POSServer.WebSocketService
                     }
                     else result = Result.Fail<CommonClasses.ErrorResponse>(context.errorResponse);
 
-                if (result is Result<CommonClasses.BaseResponseDTO> responseOKToMarketInfo) stringData = Newtonsoft.Json.JsonConvert.SerializeObject(responseOKToMarketInfo._data);
+                if (result is Result<CommonClasses.BaseResponseDTO> responseOK) stringData = Newtonsoft.Json.JsonConvert.SerializeObject(responseOK._data);
                 else
                 if (result is Result<CommonClasses.HTTPValidationError> responseHTTPValidationError) stringData = Newtonsoft.Json.JsonConvert.SerializeObject(responseHTTPValidationError._data);
                 else
@@ -477,7 +475,7 @@ namespace POSServer.WebSocketService
                 CommonClasses.PerformVoidDTO incoming = Newtonsoft.Json.JsonConvert.DeserializeObject<CommonClasses.PerformVoidDTO>(data);
                 Result result = ServiceCommand.Cancel(device_id, incoming);
 
-                if (result is Result<CommonClasses.BaseResponseDTO> responseOKToMarketInfo) SendAsync(_socket, Newtonsoft.Json.JsonConvert.SerializeObject(responseOKToMarketInfo._data));
+                if (result is Result<CommonClasses.BaseResponseDTO> responseOK) SendAsync(_socket, Newtonsoft.Json.JsonConvert.SerializeObject(responseOK._data));
                 else
                 if (result is Result<CommonClasses.HTTPValidationError> responseHTTPValidationError) SendAsync(_socket, Newtonsoft.Json.JsonConvert.SerializeObject(responseHTTPValidationError._data));
                 else
@@ -521,7 +519,7 @@ namespace POSServer.WebSocketService
 
                 Result result = ServiceCommand.LastResultOperation(device_id);
 
-                if (result is Result<CommonClasses.BaseResponseDTO> responseOKToMarketInfo) SendAsync(_socket, Newtonsoft.Json.JsonConvert.SerializeObject(responseOKToMarketInfo._data));
+                if (result is Result<CommonClasses.BaseResponseDTO> responseOK) SendAsync(_socket, Newtonsoft.Json.JsonConvert.SerializeObject(responseOK._data));
                 else
                 if (result is Result<CommonClasses.HTTPValidationError> responseHTTPValidationError) SendAsync(_socket, Newtonsoft.Json.JsonConvert.SerializeObject(responseHTTPValidationError._data));
                 else
