@@ -311,7 +311,7 @@ namespace POSServer.POSTerminals
                                 respData.currency_code = posParam.value;
                                 break;
                             }
-                            case var posId when string.Compare(posId, PosApi.POS_TRANS_ID, StringComparison.OrdinalIgnoreCase) == 0:
+                            case var transId when string.Compare(transId, PosApi.POS_TRANS_ID, StringComparison.OrdinalIgnoreCase) == 0:
                             {
                                 // UInt32.Parse throws on an empty, negative or non-numeric value.
                                 // The throw lands in the outer catch, which drops the rest of the
@@ -368,7 +368,7 @@ namespace POSServer.POSTerminals
                                 respData.receipt = posParam.value;
                                 break;
                             }
-                            case var receipt when string.Compare(receipt, PosApi.POS_MERCHANT_ID, StringComparison.OrdinalIgnoreCase) == 0:
+                            case var merchantId when string.Compare(merchantId, PosApi.POS_MERCHANT_ID, StringComparison.OrdinalIgnoreCase) == 0:
                             {
                                 respData.merchant_id = posParam.value;
                                 break;

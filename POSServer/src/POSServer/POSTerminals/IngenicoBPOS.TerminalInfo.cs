@@ -40,7 +40,6 @@ namespace POSServer.POSTerminals
 												CommonClasses.ErrorResponse err = new CommonClasses.ErrorResponse();
 												err.success = false;
 												err.code    = TerminalStatuses.ResultCodeIsUnknown.Code();
-												CommonClasses.ErrorResponse x = err;
 												// An error code of 4 makes the terminal's
 												// ResponseCode the reported value; any other error
 												// code is reported itself. The result has the form
@@ -49,7 +48,7 @@ namespace POSServer.POSTerminals
 												// null or whitespace.
 												string s1 = (POSTerminal.LastErrorCode != 4 ? "ErrorCode=" + POSTerminal.LastErrorCode : "ResponseCode=" + POSTerminal.ResponseCode) + " ";
 												string s2 = !string.IsNullOrWhiteSpace(POSTerminal.LastErrorDescription) ? ": " + POSTerminal.LastErrorDescription : ": Unknown description";
-												x.description = s1 + s2;
+												err.description = s1 + s2;
 												err.error     = TerminalStatuses.ResultCodeIsUnknown.DescriptionAdditional(lang);
 												res = Result.Fail( err );
 											}
@@ -81,10 +80,9 @@ namespace POSServer.POSTerminals
 										CommonClasses.ErrorResponse err = new CommonClasses.ErrorResponse();
 										err.success = false;
 										err.code    = TerminalStatuses.ResultCodeIsUnknown.Code();
-										CommonClasses.ErrorResponse x = err;
 										string s1 = (POSTerminal.LastErrorCode != 4 ? "ErrorCode=" + POSTerminal.LastErrorCode : "ResponseCode=" + POSTerminal.ResponseCode) + " ";
 										string s2 = !string.IsNullOrWhiteSpace(POSTerminal.LastErrorDescription) ? ": " + POSTerminal.LastErrorDescription : ": Unknown description";
-										x.description = s1 + s2;
+										err.description = s1 + s2;
 										err.error     = TerminalStatuses.ResultCodeIsUnknown.DescriptionAdditional(lang);
 										res = Result.Fail( err );
 

@@ -157,8 +157,8 @@ namespace POSServer.POSTerminals
 
             // The Windows driver is a registered COM class. A null type means the ProgID is not
             // registered, which is reported as a driver error instead of an exception.
-            var POSTerminalAssembly = Type.GetTypeFromProgID("ECRCommX.BPOS1Lib");
-            if (POSTerminalAssembly == null)
+            var POSTerminalType = Type.GetTypeFromProgID("ECRCommX.BPOS1Lib");
+            if (POSTerminalType == null)
             {
                 lastValidationError.msg = "Driver ECRCommX.BPOS1Lib not installed.";
                 lastValidationError.type = "driver";
@@ -166,7 +166,7 @@ namespace POSServer.POSTerminals
             }
             try
             {
-                POSTerminal = Activator.CreateInstance(POSTerminalAssembly);
+                POSTerminal = Activator.CreateInstance(POSTerminalType);
             }
             catch (Exception e)
             {

@@ -117,8 +117,7 @@ namespace POSServer.POSTerminals
             Serilog.Log.Information("Start run command \"GetTerminalInfo\"");
             using (var lBlock = new CommandBlock(_driver, _NeedReconnect))
             {
-                Result result = lBlock.RunCommand(PosApi.Action.POS_INIT_PARAMS);
-                return result;
+                return lBlock.RunCommand(PosApi.Action.POS_INIT_PARAMS);
             }
         }
 

@@ -184,7 +184,7 @@ namespace POSServer.POSTerminals.KKM
             logger?.Information(BitConverter.ToString(System.Text.Encoding.GetEncoding(1251).GetBytes("="))); 
             logger?.Information(BitConverter.ToString(System.Text.Encoding.GetEncoding(1251).GetBytes(cmd.GetSymbol().ToString()))); 
             var operation = TAG.OPER.GetOperation("");
-            var strCommand = new StringBuilder($"{ (char)0x02}{ operation}{ (char)0x3D}{ cmd.GetSymbol()}")
+            var strCommand = new StringBuilder($"{ (char)TypeData.STX}{ operation}{ (char)0x3D}{ cmd.GetSymbol()}")
                 .Append((char)TypeData.FS)
                 .Append(string.Join(((char)TypeData.FS).ToString(), parameterValues))
                 .ToString();
@@ -192,7 +192,7 @@ namespace POSServer.POSTerminals.KKM
             logger?.Information("Command > " + strCommand);
             // The length prefix below counts UTF-8 bytes, so it matches what is written even when
             // multi-byte characters are present.
-            var msgBytes = System.Text.Encoding.UTF8.GetBytes(strCommand.ToString());
+            var msgBytes = System.Text.Encoding.UTF8.GetBytes(strCommand);
 
 
             // Build packet size bytes
@@ -304,7 +304,7 @@ namespace POSServer.POSTerminals.KKM
         public static Dictionary<TAG, string> ResultToDictionary(string data)
         {
             Dictionary<TAG, string> result = new Dictionary<TAG, string>();
-            string[] paramValues = data.Split(new char[] { (char)0x1C });
+            string[] paramValues = data.Split(new char[] { (char)TypeData.FS });
             foreach (string param in paramValues)
             {
                 string[] parts = param.Split(new char[] { '=' });

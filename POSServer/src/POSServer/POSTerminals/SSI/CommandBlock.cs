@@ -213,13 +213,13 @@ namespace POSServer.POSTerminals.SSI
                         // Reply header is 5 bytes: the 3 STX bytes, then a 2-byte big-endian
                         // payload length. validSTX is computed here but is not used in any check
                         // that follows.
-                        byte[] STX_ucLenData_ = _device.ReadData(5);
-                        bool validSTX = STX_ucLenData_.Take(3).SequenceEqual(STX);
+                        byte[] header = _device.ReadData(5);
+                        bool validSTX = header.Take(3).SequenceEqual(STX);
                         // The length goes over the wire high byte first. The two bytes are
                         // reversed in place so BitConverter reads them in little-endian order, as
                         // on x86. For example, 0x01 0x2C becomes 0x2C 0x01 and reads as 300.
-                        Array.Reverse(STX_ucLenData_, 3, 2);
-                        ushort lenJSON = BitConverter.ToUInt16(STX_ucLenData_, 3);
+                        Array.Reverse(header, 3, 2);
+                        ushort lenJSON = BitConverter.ToUInt16(header, 3);
 
                         // Reads the JSON payload plus one trailing LRC byte, so lenJSON + 1 bytes
                         // are expected. If fewer arrive, the index on the last element no longer
@@ -414,7 +414,7 @@ namespace POSServer.POSTerminals.SSI
         {
             Result result = null;
             BaseResponseDTO baseResponseDTO = new BaseResponseDTO() { success = false, result = new ResponseDTO() };
-            ResponseDTO _response = baseResponseDTO.result;
+            ResponseDTO responseData = baseResponseDTO.result;
 
             string terminalSerialNumber = string.Empty;
             string terminalModel = string.Empty;
@@ -431,10 +431,10 @@ namespace POSServer.POSTerminals.SSI
                         case "date":
                             break;
                         case "pan":
-                            _response.pan = item.Value as string;
+                            responseData.pan = item.Value as string;
                             break;
                         case "cardholdername":
-                            _response.card_holder = item.Value as string;
+                            responseData.card_holder = item.Value as string;
                             break;
                         case "transamount":
                             // чомус ми вертаємо суми з можливостю их 2 рерхуючи нехай буде так
@@ -449,11 +449,11 @@ namespace POSServer.POSTerminals.SSI
                                 // The cast truncates any fraction beyond two decimal places.
                                 // Negative values make the parse with AllowDecimalPoint throw
                                 // first.
-                                _response.amount = (uint)decimal_transAmount;
+                                responseData.amount = (uint)decimal_transAmount;
                             }
                             else
                             {
-                                _response.amount = uint.Parse(tempTransAmount);
+                                responseData.amount = uint.Parse(tempTransAmount);
                             }
                             break;
                         case "discount":
@@ -462,11 +462,11 @@ namespace POSServer.POSTerminals.SSI
                             if (tempDiscount.Contains(".") || tempDiscount.Contains(","))
                             {
                                 decimal decimal_Discount = decimal.Parse(tempDiscount.Replace(",", "."), NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture) * 100;
-                                _response.add_amount = (uint)decimal_Discount;
+                                responseData.add_amount = (uint)decimal_Discount;
                             }
                             else
                             {
-                                _response.add_amount = uint.Parse(tempDiscount);
+                                responseData.add_amount = uint.Parse(tempDiscount);
                             }
                             break;
                         case "discountedamount":
@@ -475,21 +475,21 @@ namespace POSServer.POSTerminals.SSI
                             if (tempDiscountedAmount.Contains(".") || tempDiscountedAmount.Contains(","))
                             {
                                 decimal decimalDiscountedAmount = decimal.Parse(tempDiscountedAmount.Replace(",", "."), NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture) * 100;
-                                _response.discountedAmount = (uint)decimalDiscountedAmount;
+                                responseData.discountedAmount = (uint)decimalDiscountedAmount;
                             }
                             else
                             {
-                                _response.discountedAmount = uint.Parse(tempDiscountedAmount);
+                                responseData.discountedAmount = uint.Parse(tempDiscountedAmount);
                             }
                             break;
                         case "transcurrency":
-                            _response.currency_code = item.Value as string;
+                            responseData.currency_code = item.Value as string;
                             break;
                         case "merchantid":
-                            _response.merchant_id = item.Value as string;
+                            responseData.merchant_id = item.Value as string;
                             break;
                         case "terminalid":
-                            _response.terminal_id = item.Value as string;
+                            responseData.terminal_id = item.Value as string;
                             break;
                         case "terminalserialnumber":
                             terminalSerialNumber = item.Value as string;
@@ -500,64 +500,64 @@ namespace POSServer.POSTerminals.SSI
                         case "invoicenum":
                             // Numeric fields that fail to parse are skipped and keep their
                             // default, instead of failing the whole response.
-                            uint retrievalNumber;
-                            if (!uint.TryParse(item.Value as string, NumberStyles.Integer, CultureInfo.InvariantCulture, out retrievalNumber))
+                            uint invoiceNumber;
+                            if (!uint.TryParse(item.Value as string, NumberStyles.Integer, CultureInfo.InvariantCulture, out invoiceNumber))
                             {
                                 break;
                             }
-                            _response.invoice_num = retrievalNumber;
+                            responseData.invoice_num = invoiceNumber;
                             break;
                         case "authcode":
-                            _response.auth_code = item.Value as string;
+                            responseData.auth_code = item.Value as string;
                             break;
                         case "rrn":
-                            _response.rrn = item.Value as string;
+                            responseData.rrn = item.Value as string;
                             break;
                         case "originaltrnname":
                             string originalTrnName = item.Value as string;
                             switch (originalTrnName?.ToLowerInvariant())
                             {
                                 case "purchase":
-                                    _response.txn_type = (int)OperationType.Sale;
+                                    responseData.txn_type = (int)OperationType.Sale;
                                     break;
                                 case "cashback":
-                                    _response.txn_type = (int)OperationType.Cashback;
+                                    responseData.txn_type = (int)OperationType.Cashback;
                                     break;
                                 case "refund":
-                                    _response.txn_type = (int)OperationType.Refund;
+                                    responseData.txn_type = (int)OperationType.Refund;
                                     break;
                                 case "void":
-                                    _response.txn_type = (int)OperationType.Void;
+                                    responseData.txn_type = (int)OperationType.Void;
                                     break;
                                 case "xreport":
-                                    _response.txn_type = (int)OperationType.XReport;
+                                    responseData.txn_type = (int)OperationType.XReport;
                                     break;
                                 case "zreport":
-                                    _response.txn_type = (int)OperationType.ZReport;
+                                    responseData.txn_type = (int)OperationType.ZReport;
                                     break;
                                 case "deposit":
-                                    _response.txn_type = (int)OperationType.Deposit;
+                                    responseData.txn_type = (int)OperationType.Deposit;
                                     break;
                                 case "preauthorization":
-                                    _response.txn_type = (int)OperationType.Preauthorization;
+                                    responseData.txn_type = (int)OperationType.Preauthorization;
                                     break;
                                 case "salepreauth":
-                                    _response.txn_type = (int)OperationType.SalePreauth;
+                                    responseData.txn_type = (int)OperationType.SalePreauth;
                                     break;
                                 case "voidpreauth":
-                                    _response.txn_type = (int)OperationType.VoidPreauth;
+                                    responseData.txn_type = (int)OperationType.VoidPreauth;
                                     break;
                                 case "cash":
-                                    _response.txn_type = (int)OperationType.Cash;
+                                    responseData.txn_type = (int)OperationType.Cash;
                                     break;
                                 case "balance":
-                                    _response.txn_type = (int)OperationType.Balance;
+                                    responseData.txn_type = (int)OperationType.Balance;
                                     break;
                                 case "echo":
-                                    _response.txn_type = (int)OperationType.Echo;
+                                    responseData.txn_type = (int)OperationType.Echo;
                                     break;
                                 case "partialvoid":
-                                    _response.txn_type = (int)OperationType.PartialVoid;
+                                    responseData.txn_type = (int)OperationType.PartialVoid;
                                     break;
                                 default:
 
@@ -566,13 +566,13 @@ namespace POSServer.POSTerminals.SSI
                                     // being dropped.
                                     try
                                     {
-                                        if (_response.AdditionalProperties.ContainsKey(item.Key))
+                                        if (responseData.AdditionalProperties.ContainsKey(item.Key))
                                         {
-                                            _response.AdditionalProperties[item.Key] = originalTrnName;
+                                            responseData.AdditionalProperties[item.Key] = originalTrnName;
                                         }
                                         else
                                         {
-                                            _response.AdditionalProperties.Add(item.Key, originalTrnName);
+                                            responseData.AdditionalProperties.Add(item.Key, originalTrnName);
                                         }
                                     }
                                     catch (Exception ex)
@@ -585,10 +585,10 @@ namespace POSServer.POSTerminals.SSI
                         case "track2":
                             break;
                         case "bankname":
-                            _response.bank_name = item.Value as string;
+                            responseData.bank_name = item.Value as string;
                             break;
                         case "binname":
-                            _response.payment_system = item.Value as string;
+                            responseData.payment_system = item.Value as string;
                             break;
                         case "totalsalecount":
                             uint debitCount;
@@ -596,7 +596,7 @@ namespace POSServer.POSTerminals.SSI
                             {
                                 break;
                             }
-                            _response.totals_debit_num = debitCount;
+                            responseData.totals_debit_num = debitCount;
                             break;
                         case "totalsaleamount":
                             uint debitAmount;
@@ -604,7 +604,7 @@ namespace POSServer.POSTerminals.SSI
                             {
                                 break;
                             }
-                            _response.totals_debit_amt = debitAmount;
+                            responseData.totals_debit_amt = debitAmount;
                             break;
                         case "totalrefundcount":
                             uint cancelledNum;
@@ -612,7 +612,7 @@ namespace POSServer.POSTerminals.SSI
                             {
                                 break;
                             }
-                            _response.totals_cancelled_num = cancelledNum;
+                            responseData.totals_cancelled_num = cancelledNum;
                             break;
                         case "totalrefundamount":
                             uint cancelledAmt;
@@ -620,42 +620,42 @@ namespace POSServer.POSTerminals.SSI
                             {
                                 break;
                             }
-                            _response.totals_cancelled_amt = cancelledAmt;
+                            responseData.totals_cancelled_amt = cancelledAmt;
                             break;
                         case "receipt":
-                            _response.receipt = item.Value as string;
+                            responseData.receipt = item.Value as string;
                             break;
                         case "posentrymode":
                             string posEntryMode = item.Value as string;
                             switch (posEntryMode?.ToUpperInvariant())
                             {
                                 case "MAGSTRIPE":
-                                    _response.entry_mode = (int)Input_Mode.Magnetic_Stripe;
+                                    responseData.entry_mode = (int)Input_Mode.Magnetic_Stripe;
                                     break;
                                 case "CONTACTLESS":
-                                    _response.entry_mode = (int)Input_Mode.Non_Contact;
+                                    responseData.entry_mode = (int)Input_Mode.Non_Contact;
                                     break;
                                 case "CONTACT_EMV":
-                                    _response.entry_mode = (int)Input_Mode.IC_Card;
+                                    responseData.entry_mode = (int)Input_Mode.IC_Card;
                                     break;
                                 case "CONTACT_FALLBACK":
-                                    _response.entry_mode = (int)Input_Mode.Fallback;
+                                    responseData.entry_mode = (int)Input_Mode.Fallback;
                                     break;
                                 // "MANUEL" is the exact spelling matched after upper-casing; other
                                 // spellings fall to the default branch.
                                 case "MANUEL":
-                                    _response.entry_mode = (int)Input_Mode.ManualEntry;
+                                    responseData.entry_mode = (int)Input_Mode.ManualEntry;
                                     break;
                                 default:
                                     try
                                     {
-                                        if (_response.AdditionalProperties.ContainsKey(item.Key))
+                                        if (responseData.AdditionalProperties.ContainsKey(item.Key))
                                         {
-                                            _response.AdditionalProperties[item.Key] = posEntryMode;
+                                            responseData.AdditionalProperties[item.Key] = posEntryMode;
                                         }
                                         else
                                         {
-                                            _response.AdditionalProperties.Add(item.Key, posEntryMode);
+                                            responseData.AdditionalProperties.Add(item.Key, posEntryMode);
                                         }
                                     }
                                     catch (Exception ex)
@@ -670,13 +670,13 @@ namespace POSServer.POSTerminals.SSI
                         default:
                             try
                             {
-                                if (_response.AdditionalProperties.ContainsKey(item.Key))
+                                if (responseData.AdditionalProperties.ContainsKey(item.Key))
                                 {
-                                    _response.AdditionalProperties[item.Key] = item.Value;
+                                    responseData.AdditionalProperties[item.Key] = item.Value;
                                 }
                                 else
                                 {
-                                    _response.AdditionalProperties.Add(item.Key, item.Value);
+                                    responseData.AdditionalProperties.Add(item.Key, item.Value);
                                 }
                             }
                             catch (Exception ex)
@@ -688,11 +688,11 @@ namespace POSServer.POSTerminals.SSI
                 }
 
                 // This logs whenever the dictionary exists, even when it is empty.
-                if (_response?.AdditionalProperties != null)
+                if (responseData?.AdditionalProperties != null)
                 {
                     try
                     {
-                        logger?.Fatal("Unsupport keys > \"" + Newtonsoft.Json.JsonConvert.SerializeObject(_response.AdditionalProperties) + "\"");
+                        logger?.Fatal("Unsupport keys > \"" + Newtonsoft.Json.JsonConvert.SerializeObject(responseData.AdditionalProperties) + "\"");
                     }
                     catch (Exception ex)
                     {
@@ -704,14 +704,14 @@ namespace POSServer.POSTerminals.SSI
                 // "Model X, S/N 123".
                 if (!string.IsNullOrWhiteSpace(terminalModel))
                 {
-                    _response.terminal_info = string.IsNullOrWhiteSpace(_response.terminal_info) ? "Model " + terminalModel
-                                                : _response.terminal_info.Trim() + ", Model " + terminalModel;
+                    responseData.terminal_info = string.IsNullOrWhiteSpace(responseData.terminal_info) ? "Model " + terminalModel
+                                                : responseData.terminal_info.Trim() + ", Model " + terminalModel;
                 }
 
                 if (!string.IsNullOrWhiteSpace(terminalSerialNumber))
                 {
-                    _response.terminal_info = string.IsNullOrWhiteSpace(_response.terminal_info) ? "S/N " + terminalSerialNumber
-                                                : _response.terminal_info.Trim() + ", S/N " + terminalSerialNumber;
+                    responseData.terminal_info = string.IsNullOrWhiteSpace(responseData.terminal_info) ? "S/N " + terminalSerialNumber
+                                                : responseData.terminal_info.Trim() + ", S/N " + terminalSerialNumber;
                 }
                 // Success is set only after all fields parse. On an exception, result is a Fail
                 // and the partly filled DTO is only logged.

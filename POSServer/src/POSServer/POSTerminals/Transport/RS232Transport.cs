@@ -154,8 +154,7 @@ namespace POSServer.POSTerminals.Transport
         {
             // A negative offset becomes 0, and a count of 0 or less becomes the whole buffer
             // length.
-            int result = client.Read(buffer, (offset < 0 ? 0 : offset), (count > 0 ? count : buffer.Length));
-            return result;
+            return client.Read(buffer, (offset < 0 ? 0 : offset), (count > 0 ? count : buffer.Length));
         }
 
         //-------------------------------------------------------------------------

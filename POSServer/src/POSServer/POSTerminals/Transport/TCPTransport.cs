@@ -17,7 +17,7 @@ namespace POSServer.POSTerminals.Transport
         /// <summary>
         /// 9999 is reported when no transport error has been recorded.
         /// </summary>
-        public int ErrorCode { get { return exceptions?.ErrorCode ?? 9999; } }
+        public int ErrorCode { get { return exceptions?.ErrorCode ?? TerminalStatuses.Exception.Code(); } }
 
         public string ErrorMessage { get { return exceptions?.ErrorMessage ?? ""; } }
 

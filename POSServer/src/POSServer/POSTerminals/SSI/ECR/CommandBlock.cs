@@ -284,25 +284,25 @@ namespace POSServer.POSTerminals.SSI.ECR
                     switch (_posDriver.posApi.PosEntryMode)
                     {
                         case 16:
-                            responseData.entry_mode = 6;
+                            responseData.entry_mode = (ushort)Input_Mode.ManualEntry;
                             break;
                         case 21:
-                            responseData.entry_mode = 7;
+                            responseData.entry_mode = (ushort)Input_Mode.Magnetic_Stripe;
                             break;
                         case 26:
                             responseData.entry_mode = 1;
                             break;
                         case 51:
-                            responseData.entry_mode = 8;
+                            responseData.entry_mode = (ushort)Input_Mode.IC_Card;
                             break;
                         case 56:
                             responseData.entry_mode = 9;
                             break;
                         case 76:
-                            responseData.entry_mode = 5;
+                            responseData.entry_mode = (ushort)Input_Mode.Non_Contact;
                             break;
                         case 81:
-                            responseData.entry_mode = 10;
+                            responseData.entry_mode = (ushort)Input_Mode.Fallback;
                             break;
                         case 86:
                             responseData.entry_mode = 11;
