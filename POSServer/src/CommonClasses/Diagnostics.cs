@@ -55,7 +55,7 @@ namespace CommonClasses
             {
                 return;
             }
-            TimeSpan stopwatch = _stopwatch.Elapsed;
+            TimeSpan elapsed = _stopwatch.Elapsed;
             if (_GA4 != null)
             {
                 try
@@ -65,7 +65,7 @@ namespace CommonClasses
                     _event.name = (string.IsNullOrEmpty(OperationName) ? "timespan" : OperationName);
                     _event.@params = new Dictionary<string, object>
                     {
-                        { "timespan_sec", stopwatch.TotalSeconds }
+                        { "timespan_sec", elapsed.TotalSeconds }
                     };
 
                     // Terminal and payment details are attached only when a result was set;
@@ -85,35 +85,35 @@ namespace CommonClasses
                         switch (ResultOperation)
                         {
                             case Result<BaseResponseDTO> ResultObject:
-                                var Response1 = ResultObject._data;
-                                if (Response1 != null)
+                                var baseResponse = ResultObject._data;
+                                if (baseResponse != null)
                                 {
-                                    _event.@params.Add("success", (Response1.success ? "Успіх" : "Помилка"));
-                                    _event.@params.Add("error", (Response1.success ? string.Empty : string.Format("({0}) {1}", Response1.code, Response1.error)));
+                                    _event.@params.Add("success", (baseResponse.success ? "Успіх" : "Помилка"));
+                                    _event.@params.Add("error", (baseResponse.success ? string.Empty : string.Format("({0}) {1}", baseResponse.code, baseResponse.error)));
 
                                     // A response without a result (a failed operation) sends these
                                     // as empty.
-                                    _event.@params.Add("Terminal_Bank", Response1.result?.bank_name);
+                                    _event.@params.Add("Terminal_Bank", baseResponse.result?.bank_name);
                                     _event.@params.Add("currency", "UAH");
-                                    _event.@params.Add("transaction", Response1.result?.rrn);
+                                    _event.@params.Add("transaction", baseResponse.result?.rrn);
                                     // Amount is in minor units; 12345 becomes 123.45.
-                                    _event.@params.Add("value", (Response1.result?.amount / 100.0));
+                                    _event.@params.Add("value", (baseResponse.result?.amount / 100.0));
                                 }
                                 break;
                             case Result<ValidationError> ResultObject:
-                                var Response2 = ResultObject._data;
-                                if (Response2 != null)
+                                var validationError = ResultObject._data;
+                                if (validationError != null)
                                 {
                                     _event.@params.Add("success", "Помилка");
-                                    _event.@params.Add("error", Response2.msg);
+                                    _event.@params.Add("error", validationError.msg);
                                 }
                                 break;
                             case Result<ErrorResponse> ResultObject:
-                                var Response3 = ResultObject._data;
-                                if (Response3 != null)
+                                var errorResponse = ResultObject._data;
+                                if (errorResponse != null)
                                 {
-                                    _event.@params.Add("success", (Response3.success ? "Успіх" : "Помилка"));
-                                    _event.@params.Add("error", (Response3.success ? string.Empty : string.Format("({0}) {1}", Response3.code, Response3.error)));
+                                    _event.@params.Add("success", (errorResponse.success ? "Успіх" : "Помилка"));
+                                    _event.@params.Add("error", (errorResponse.success ? string.Empty : string.Format("({0}) {1}", errorResponse.code, errorResponse.error)));
                                 }
                                 break;
                         }
@@ -123,13 +123,13 @@ namespace CommonClasses
                 catch (Exception e)
                 {
                     // On failure the duration is still printed so the timing is not lost.
-                    Console.WriteLine(string.Format("Running time: {0} sec.", stopwatch.TotalSeconds));
+                    Console.WriteLine(string.Format("Running time: {0} sec.", elapsed.TotalSeconds));
                     Console.WriteLine("Exception > " + e.Message);
                 }
             }
             else
             {
-                Console.WriteLine(string.Format("Running time: {0} sec.", stopwatch.TotalSeconds));
+                Console.WriteLine(string.Format("Running time: {0} sec.", elapsed.TotalSeconds));
             }
         }
     }

@@ -151,7 +151,7 @@ namespace CommonClasses
                 Consts[paramName] = directoryName;
             }
             // A missing folder is only logged as fatal; startup continues.
-            if (!(new DirectoryInfo((string)value).DirectoryExists(true)))
+            if (!(new DirectoryInfo(value).DirectoryExists(true)))
             {
                 Log.Fatal("Path not found > " + value);
             }
