@@ -17,9 +17,7 @@ using Serilog.Filters;
 using CommonClasses;
 using CommonClasses.Consts;
 using System.Net;
-using CommonClasses.Routes;
 using System.Windows.Threading;
-using CommonClasses.Storages;
 using System.Windows;
 
 namespace AltaBex

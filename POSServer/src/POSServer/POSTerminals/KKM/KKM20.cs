@@ -1,6 +1,4 @@
 using POSServer.POSTerminals.KKM.Classes;
-using POSServer.POSTerminals.KKM.DTO;
-using POSServer.POSTerminals.KKM.Implementation;
 using Serilog;
 
 namespace POSServer.POSTerminals.KKM

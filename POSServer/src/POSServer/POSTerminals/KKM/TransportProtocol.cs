@@ -1,7 +1,5 @@
 using CommonClasses;
 using POSServer.POSTerminals.KKM.Classes;
-using POSServer.POSTerminals.KKM.DTO;
-using POSServer.POSTerminals.KKM.Implementation;
 using Serilog;
 using System;
 

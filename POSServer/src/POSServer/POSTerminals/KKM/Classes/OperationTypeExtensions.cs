@@ -1,4 +1,3 @@
-using POSServer.POSTerminals.KKM.DTO;
 using System;
 
 namespace POSServer.POSTerminals.KKM.Classes

@@ -1,5 +1,3 @@
-using POSServer.POSTerminals.KKM.DTO;
-
 namespace POSServer.POSTerminals.KKM.Classes
 {
     /// <summary>
