@@ -134,7 +134,7 @@ namespace AltaBex
 			// The logger is rebuilt with the day limit from server.json.
 			Log.Logger = CommonClasses.Logs.loggerConfiguration(Path.Combine((string)settings.Consts[TypeConst.pathLogs], "poscnt_.log"), (int)serverConfig.limitDaysLogs, UrlLogSentry).CreateLogger();
 
-			CommonClasses.Logs.StartDeleteLogs((string)settings.Consts[TypeConst.pathLogs], "poscnt_*_*", DateTime.Now.Date.AddDays((int)(uint.MaxValue * serverConfig.limitDaysLogs)));
+			CommonClasses.Logs.StartDeleteLogs((string)settings.Consts[TypeConst.pathLogs], "poscnt_*_*", DateTime.Now.Date.AddDays(-(int)serverConfig.limitDaysLogs));
 		}
 
 		protected override void OnStartup(StartupEventArgs e)

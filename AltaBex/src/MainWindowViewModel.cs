@@ -675,10 +675,10 @@ namespace AltaBex
         public bool PreviewReportData(string fileName)
         {
             bool result = false;
-            string s = string.Empty;
+            string reportText = string.Empty;
 			try
 			{
-				s = File.Exists(fileName) ? File.ReadAllText(fileName) : string.Empty;
+				reportText = File.Exists(fileName) ? File.ReadAllText(fileName) : string.Empty;
 				result = true;
 			}
 			catch (ArgumentException e)
@@ -711,7 +711,7 @@ namespace AltaBex
 			}
 			finally
 			{
-				PreviewReport = s;
+				PreviewReport = reportText;
 			}
 
             return result;

@@ -167,7 +167,6 @@ namespace AltaBex.Controls
 
         private static void OnWaitVisibilityChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var control = d as ButtonWithLoadingOperation;
         }
         
         public event RoutedEventHandler Click;      

@@ -28,7 +28,7 @@ namespace AltaBex.Controls
 
         public object ButtonContent
         {
-            get { return (object)GetValue(ButtonContentProperty); }
+            get { return GetValue(ButtonContentProperty); }
             set { SetValue(ButtonContentProperty, value); }
         }
 

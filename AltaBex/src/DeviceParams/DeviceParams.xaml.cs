@@ -147,7 +147,7 @@ namespace AltaBex.DeviceParams
             // A config without an id is a new device and gets the "add" title; one with an id gets
             // the "edit" title.
             string deviceParamsKey = string.IsNullOrWhiteSpace(viewModel.deviceConfig?.id) ? "FormDeviceParams" : "FormDeviceParamsEdit";
-            Title = $"{((App._loc[deviceParamsKey, Title]) as LocalizedString)}";
+            Title = $"{App._loc[deviceParamsKey, Title]}";
 
             ChangeElementContent(btn_Instruction, "Instruction");
             ChangeElementContent(btn_Support, "Support");
@@ -440,7 +440,7 @@ namespace AltaBex.DeviceParams
 
                     if (viewModel.SelectedPortBaudrate?.value == null)
                     {
-                        viewModel.SelectedPortBaudrate = viewModel.listBaudrate.Where(x => x.value.Equals((int)115200)).FirstOrDefault();
+                        viewModel.SelectedPortBaudrate = viewModel.listBaudrate.Where(x => x.value.Equals(115200)).FirstOrDefault();
                     }
                     break;
 
@@ -448,7 +448,7 @@ namespace AltaBex.DeviceParams
                     // Назначаем по умолчанию 115200
                     if (viewModel.SelectedPortBaudrate?.value == null)
                     {
-                        viewModel.SelectedPortBaudrate = viewModel.listBaudrate.Where(x => x.value.Equals((int)115200)).FirstOrDefault();
+                        viewModel.SelectedPortBaudrate = viewModel.listBaudrate.Where(x => x.value.Equals(115200)).FirstOrDefault();
                     }
 
                     break;
@@ -508,10 +508,9 @@ namespace AltaBex.DeviceParams
                         object driver = drivers.CreateDriver(driverName);
                         if (driver == null)
                         {
-                            string msg = $"{((App._loc["msgSearchDriverProtocolNotInstalled", "The {0} protocol driver must be installed."]) as LocalizedString)}";
-                            CommonClasses.ProtocolType actionProtocolType = (CommonClasses.ProtocolType)viewModel.SelectedProtocol.value;
+                            string msg = $"{App._loc["msgSearchDriverProtocolNotInstalled", "The {0} protocol driver must be installed."]}";
 
-                            msg = string.Format(msg, actionProtocolType);
+                            msg = string.Format(msg, (CommonClasses.ProtocolType)viewModel.SelectedProtocol.value);
 
                             var image = new Image();
                             var messageBox = new MessageBox(
@@ -561,7 +560,7 @@ namespace AltaBex.DeviceParams
                             else
                             {
                                 resultOperation = string.Format(
-                                    $"{((App._loc["msgSearchDriverProtocolNotInstalled", "The {0} protocol driver must be installed."]) as LocalizedString)}",
+                                    $"{App._loc["msgSearchDriverProtocolNotInstalled", "The {0} protocol driver must be installed."]}",
                                     (CommonClasses.ProtocolType)viewModel.SelectedProtocol.value);
                             }
 
@@ -772,7 +771,7 @@ namespace AltaBex.DeviceParams
                 image.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/SelriVia;component/Resources/success.png"));
                 var messageBox = MessageBox.CreateAdapted(
                    string.Format(
-                        $"{((App._loc["msgSearchDriverNotInstalledInstalling", "Found terminal {0} on com port {1}.\nNeed to install driver."]) as LocalizedString)}",
+                        $"{App._loc["msgSearchDriverNotInstalledInstalling", "Found terminal {0} on com port {1}.\nNeed to install driver."]}",
                         descriptionDevice,
                         portDevice),
                     (string)App._loc["Search", "Search"],
@@ -812,7 +811,7 @@ namespace AltaBex.DeviceParams
                 else
                 {
                     resultOperation = string.Format(
-                        $"{((App._loc["msgSearchDriverNotInstalledCanceled", "The device driver is missing.\nInstall the driver for terminal {0}."]) as LocalizedString)}",
+                        $"{App._loc["msgSearchDriverNotInstalledCanceled", "The device driver is missing.\nInstall the driver for terminal {0}."]}",
                         descriptionDevice);
                 }
             }
@@ -823,21 +822,21 @@ namespace AltaBex.DeviceParams
 
             // A found device is tested right away on the UI thread; that result and message
             // replace the search result shown below.
-            if (statusSearch == TerminalStatuses.ControlnDevice)
+            if (statusSearch == TerminalStatuses.DeviceFound)
             {
-                if (devices is List<IPAddress> _iPAddress)
+                if (devices is List<IPAddress> addresses)
                 {
                     // выбираем первый адрес
-                    if (_iPAddress.Count > 0)
+                    if (addresses.Count > 0)
                     {
                         // Only the first address found is used.
-                        viewModel.SelectedTerminalTCPIP = _iPAddress[0].ToString();
+                        viewModel.SelectedTerminalTCPIP = addresses[0].ToString();
                     }
                 }
-                else if (devices is CommonClasses.RS232ConnectProperties _rs232)
+                else if (devices is CommonClasses.RS232ConnectProperties rs232)
                 {
                     // A null RS232 result falls back to port 1.
-                    viewModel.SelectedPortRS232 = viewModel.listRS232.Where(x => x.value.Equals(_rs232?.port ?? (uint)1)).FirstOrDefault();
+                    viewModel.SelectedPortRS232 = viewModel.listRS232.Where(x => x.value.Equals(rs232?.port ?? (uint)1)).FirstOrDefault();
                 }
 
                 // тестируем найденное устройство

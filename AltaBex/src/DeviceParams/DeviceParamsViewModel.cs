@@ -841,7 +841,7 @@ namespace AltaBex.DeviceParams
         /// Looks for the terminal. TCP: the hosts of this computer's local networks that accept a
         /// connection on the port (the protocol's), as List&lt;IPAddress&gt;. RS232: the first of
         /// this computer's COM ports on which the terminal answers through the server, as
-        /// RS232ConnectProperties. Both give ControlnDevice. When no port answers but a USB device
+        /// RS232ConnectProperties. Both give DeviceFound. When no port answers but a USB device
         /// has no driver, DriverNotInstalled with those devices. Nothing found gives DeviceNotFound
         /// and the msgSearchNotResultIP text.
         /// </summary>
@@ -865,7 +865,7 @@ namespace AltaBex.DeviceParams
                         if (hosts.Count > 0)
                         {
                             devices = hosts;
-                            return TerminalStatuses.ControlnDevice;
+                            return TerminalStatuses.DeviceFound;
                         }
                         break;
 
@@ -883,7 +883,7 @@ namespace AltaBex.DeviceParams
                             {
                                 Log.Information($"Search > terminal on COM{comPort}");
                                 devices = properties;
-                                return TerminalStatuses.ControlnDevice;
+                                return TerminalStatuses.DeviceFound;
                             }
                         }
 

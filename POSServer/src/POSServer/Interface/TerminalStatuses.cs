@@ -384,7 +384,7 @@ namespace POSServer.Interface
         /// </summary>
         [Description("Device found")]
         [DescriptionAdditional(new string[] { "[ua]=Пристрій знайдено. Перевірте зв'язок з ним." })]
-        ControlnDevice = 9049,
+        DeviceFound = 9049,
 
         /// <summary>
         /// Транзакция была прервана пользователем.
