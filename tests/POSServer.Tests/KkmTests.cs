@@ -2,6 +2,7 @@ using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
+using POSServer.Interface;
 using TerminalSimulator;
 using Xunit;
 
@@ -41,7 +42,7 @@ namespace POSServer.Tests
             using var simulator = new Simulator(kkmPort: 0) { KkmEot = true };
             simulator.Start();
             var info = await Information(simulator, HttpStatusCode.ServiceUnavailable);
-            Assert.Equal(9000, (int)info["code"]);
+            Assert.Equal(TerminalStatuses.ValueIsNullOrEmpty.Code(), (int)info["code"]);
             Assert.Contains("Error waiting for ACK code", (string)info["description"]);
         }
 
@@ -52,7 +53,7 @@ namespace POSServer.Tests
             simulator.Start();
             var id = await SsiTests.Register(server, "KKM", simulator.KkmPort);
             var purchase = await server.Json(HttpMethod.Post, $"/api/pos/{id}/purchase", "{\"amount\":1.00}", HttpStatusCode.ServiceUnavailable);
-            Assert.Equal(9006, (int)purchase["code"]);
+            Assert.Equal(TerminalStatuses.MethodIsNotSupported.Code(), (int)purchase["code"]);
         }
     }
 }

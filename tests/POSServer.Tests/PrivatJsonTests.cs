@@ -2,6 +2,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Net.Http;
 using System.Threading.Tasks;
+using POSServer.Interface;
 using TerminalSimulator;
 using Xunit;
 
@@ -61,7 +62,7 @@ namespace POSServer.Tests
             using var simulator = new Simulator(privatPort: 0) { PrivatError = true };
             simulator.Start();
             var info = await server.Json(HttpMethod.Post, "/api/device/PrivatJSON/information", $"{{\"host\":\"127.0.0.1\",\"port\":{simulator.PrivatPort}}}", HttpStatusCode.ServiceUnavailable);
-            Assert.Equal(9024, (int)info["code"]);
+            Assert.Equal(TerminalStatuses.Error.Code(), (int)info["code"]);
             Assert.Contains("Device busy", (string)info["description"]);
         }
 
@@ -76,7 +77,7 @@ namespace POSServer.Tests
                 await client.GetStream().ReadAsync(new byte[1024]);
             });
             var info = await server.Json(HttpMethod.Post, "/api/device/PrivatJSON/information", $"{{\"host\":\"127.0.0.1\",\"port\":{((IPEndPoint)listener.LocalEndpoint).Port}}}", HttpStatusCode.ServiceUnavailable);
-            Assert.Equal(9000, (int)info["code"]);
+            Assert.Equal(TerminalStatuses.ValueIsNullOrEmpty.Code(), (int)info["code"]);
             await terminal;
             listener.Stop();
         }
@@ -87,7 +88,7 @@ namespace POSServer.Tests
             var good = await server.Json(HttpMethod.Post, "/api/testprotocol/PrivatJSON", "{\"method\":\"PingDevice\",\"step\":0,\"error\":false,\"params\":{\"terminalId\":\"T1\"}}");
             Assert.Equal("T1", (string)good["result"]["terminal_id"]);
             var bad = await server.Json(HttpMethod.Post, "/api/testprotocol/PrivatJSON", "{\"method\":\"PingDevice\",\"step\":0,\"error\":true,\"errorDescription\":\"No paper\"}", HttpStatusCode.ServiceUnavailable);
-            Assert.Equal(9024, (int)bad["code"]);
+            Assert.Equal(TerminalStatuses.Error.Code(), (int)bad["code"]);
             Assert.Contains("No paper", (string)bad["description"]);
         }
     }

@@ -61,7 +61,7 @@ namespace POSServer.Tests
         public async Task ADeviceWithoutIdIsRefused()
         {
             var (status, _) = await server.Send(HttpMethod.Post, "/api/devices/register", "{\"name\":\"no id\",\"protocol\":\"Verifone\"}");
-            Assert.Equal((HttpStatusCode)422, status);
+            Assert.Equal(HttpStatusCode.UnprocessableEntity, status);
         }
 
         [Fact]
@@ -103,7 +103,7 @@ namespace POSServer.Tests
         [Fact]
         public async Task ConnectAndDisconnectADevice()
         {
-            var missing = await server.Json(HttpMethod.Post, "/api/device/connect/none-" + Id("x"), expected: (HttpStatusCode)422);
+            var missing = await server.Json(HttpMethod.Post, "/api/device/connect/none-" + Id("x"), expected: HttpStatusCode.UnprocessableEntity);
             Assert.Equal("POS terminal not found", (string)missing["msg"]);
 
             var id = Id("dc");

@@ -3,6 +3,8 @@ using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
+using POSServer.Interface;
+using POSServer.POSTerminals.SSI;
 using TerminalSimulator;
 using Xunit;
 
@@ -63,7 +65,7 @@ namespace POSServer.Tests
             {
                 var result = (await Purchase(id, "12.34"))["result"];
                 Assert.Equal(1234, (int)result["amount"]);
-                Assert.Equal(1, (int)result["txn_type"]);
+                Assert.Equal((int)OperationType.Sale, (int)result["txn_type"]);
                 Assert.Equal(1, (int)result["invoice_num"]);
                 Assert.Equal("M1", (string)result["merchant_id"]);
                 Assert.Equal(12, ((string)result["rrn"]).Length);
@@ -78,7 +80,7 @@ namespace POSServer.Tests
             {
                 var result = (await server.Json(HttpMethod.Post, $"/api/pos/{id}/cancel", "{\"amount\":5.00,\"rrn\":\"100000000001\"}"))["result"];
                 Assert.Equal(500, (int)result["amount"]);
-                Assert.Equal(2, (int)result["txn_type"]);
+                Assert.Equal((int)OperationType.Refund, (int)result["txn_type"]);
             }
         }
 
@@ -90,7 +92,7 @@ namespace POSServer.Tests
             {
                 var purchase = (await Purchase(id, "7.00"))["result"];
                 var result = (await server.Json(HttpMethod.Post, $"/api/pos/{id}/cancel", $"{{\"invoicenum\":\"{purchase["invoice_num"]}\"}}"))["result"];
-                Assert.Equal(3, (int)result["txn_type"]);
+                Assert.Equal((int)OperationType.Void, (int)result["txn_type"]);
                 Assert.Equal(700, (int)result["amount"]);
                 Assert.Equal((string)purchase["rrn"], (string)result["rrn"]);
             }
@@ -107,7 +109,7 @@ namespace POSServer.Tests
                 var result = (await server.Json(HttpMethod.Post, $"/api/pos/{id}/print_batch_totals"))["result"];
                 Assert.Equal(2, (int)result["totals_debit_num"]);
                 Assert.Equal(1250, (int)result["totals_debit_amt"]);
-                Assert.Equal(5, (int)result["txn_type"]);
+                Assert.Equal((int)OperationType.XReport, (int)result["txn_type"]);
                 var file = Assert.Single(Directory.GetFiles(Path.Combine(server.Reports, id), "X_*.txt", SearchOption.AllDirectories));
                 Assert.Contains("SALE 2 12.50", File.ReadAllText(file));
             }
@@ -149,10 +151,10 @@ namespace POSServer.Tests
             using (simulator)
             {
                 var declined = await server.Json(HttpMethod.Post, $"/api/pos/{id}/purchase", "{\"amount\":1.51}", HttpStatusCode.ServiceUnavailable);
-                Assert.Equal(9420, (int)declined["code"]);
+                Assert.Equal(TerminalStatuses.InsufficientFundsOnAccount.Code(), (int)declined["code"]);
                 Assert.Contains("(51) Insufficient funds", (string)declined["description"]);
                 var busy = await server.Json(HttpMethod.Post, $"/api/pos/{id}/cancel", "{\"amount\":1.28,\"rrn\":\"100000000001\"}", HttpStatusCode.ServiceUnavailable);
-                Assert.Equal(9009, (int)busy["code"]);
+                Assert.Equal(TerminalStatuses.DeviceBusy.Code(), (int)busy["code"]);
                 Assert.Contains("Terminal is busy", (string)busy["description"]);
             }
         }
@@ -163,7 +165,7 @@ namespace POSServer.Tests
             using var simulator = new Simulator(ssiPort: 0) { SsiBadLrc = true };
             simulator.Start();
             var info = await server.Json(HttpMethod.Post, "/api/device/SSI/information", $"{{\"host\":\"127.0.0.1\",\"port\":{simulator.SsiPort}}}", HttpStatusCode.ServiceUnavailable);
-            Assert.Equal(9008, (int)info["code"]);
+            Assert.Equal(TerminalStatuses.CommandExecutionError.Code(), (int)info["code"]);
         }
     }
 }
