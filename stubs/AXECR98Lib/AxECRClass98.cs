@@ -1,5 +1,5 @@
 // Stand-in for the AxECR98 COM driver (ProgID "AxECR98.AxECRClass98"), which exists only on Windows.
-// It carries just the members SSI/ECR/CommandBlock.cs uses. No job reaches SSI/ECR (the code names
+// It carries just the members SSI/ECR/CommandBlock.cs uses. Nothing reaches SSI/ECR (the code names
 // none of its operations), so this keeps the idle state of a terminal: it answers a ping with
 // message code "0" and holds the values last set or reported.
 namespace AXECR98Lib
